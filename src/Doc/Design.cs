@@ -1,0 +1,10 @@
+namespace GUart.Doc
+{
+    /// <summary>
+    /// Holds no code.
+    /// </summary>
+    class Design
+    {
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace GUart.Doc
+{
+    /// <summary>
+    /// Holds no code.
+    /// </summary>
+    class Readme
+    {
+    }
+}
