@@ -58,7 +58,7 @@ namespace GUart
             timLoopCtrl.Elapsed += new System.Timers.ElapsedEventHandler(timLoopCtrl_Elapsed);
 
             //初始化数据文件名
-            string dt = Global.usersets.seriacfg.stUartPara.strPortName + "_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
+            string dt = System.IO.Path.GetFileName(Global.usersets.seriacfg.stUartPara.strPortName) + "_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
             strDataStreamName = dt;
             strLogStreamName = dt;
 
@@ -168,7 +168,7 @@ namespace GUart
                 // lands on the old file with ori_data_arr dropped.
                 if (ori_data_arr.Length > 200 * 1024 * 1024)
                 {
-                    strDataStreamName = Global.usersets.seriacfg.stUartPara.strPortName + "_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
+                    strDataStreamName = System.IO.Path.GetFileName(Global.usersets.seriacfg.stUartPara.strPortName) + "_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
                     path = string.Format(@"{0}\{1}.Bin", strBaseFolder, strDataStreamName);
                     if (System.IO.File.Exists(path) == false)
                     {

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Threading;
 using System.Windows.Forms;
-using TorlanexUartSWD;
 
 using System.Drawing;
 namespace GUart

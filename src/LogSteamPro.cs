@@ -72,7 +72,7 @@ namespace GUart
             timLoopCtrl.Elapsed += new System.Timers.ElapsedEventHandler(timLoopCtrl_Elapsed);
 
             //初始化数据文件名
-            string dt = Global.usersets.seriacfg.stUartPara.strPortName + "_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
+            string dt = System.IO.Path.GetFileName(Global.usersets.seriacfg.stUartPara.strPortName) + "_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
             strLogStreamName = dt;
          
             //初始化数据文件文件夹
@@ -196,7 +196,7 @@ namespace GUart
                 // goes to the old file.
                 if (ori_data_arr.Length > 200 * 1024 * 1024)
                 {
-                    strLogStreamName = Global.usersets.seriacfg.stUartPara.strPortName + "_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
+                    strLogStreamName = System.IO.Path.GetFileName(Global.usersets.seriacfg.stUartPara.strPortName) + "_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
                     path = string.Format(@"{0}\{1}.log", strBaseFolder, strLogStreamName);
                     if (System.IO.File.Exists(path) == false)
                     {

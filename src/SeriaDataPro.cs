@@ -56,6 +56,7 @@ namespace GUart
         private static int inSendData = 0;
 
         private bool bInited;
+        private static readonly bool bMonoRuntime = Type.GetType("Mono.Runtime") != null;
         public UartEventNotifier UartEvent;
         public UartEventNotifier UartSendEvent;
 
@@ -543,6 +544,9 @@ namespace GUart
         /// </summary>
         public bool ExecuteDataPro()
         {
+            // Mono never raises DataReceived, so the port is drained here instead.
+            if (bMonoRuntime && SerialPortMain.IsOpen)
+                NewSerialDataReceived(SerialPortMain, EventArgs.Empty);
             if (Global.usersets.glogcfg.bGLog)
                 Global.glog_parser.GLogRcvPackage();
             else if (Global.usersets.seriacfg.bGData)
@@ -1072,6 +1076,7 @@ namespace GUart
                 case 0x3333:
                     break;
                 case 0x4444:
+                    DutStartResCallback();
                     break;
                 case 0x201:
                     RssiResCallback();
@@ -1521,6 +1526,14 @@ namespace GUart
             timSram.Enabled = false;
             timSram.Interval = 3000;
             timSram.Elapsed += new System.Timers.ElapsedEventHandler(timSram_Elapsed);
+
+            resetEventDutStart = new ManualResetEvent(false);
+            bDutStart = false;
+            timDutStart = new System.Timers.Timer();
+            timDutStart.AutoReset = false;
+            timDutStart.Enabled = false;
+            timDutStart.Interval = 3000;
+            timDutStart.Elapsed += new System.Timers.ElapsedEventHandler(timDutStart_Elapsed);
 
         }
 
@@ -3011,7 +3024,7 @@ namespace GUart
                     resetEventSysCfg.WaitOne();
                     if (!bSysCfg)
                         return false;
-                    else if (arrSync.payloadbuf.Length != 40)
+                    else if (arrSync.payloadbuf.Length != 48)
                         return false;
                     else
                     {

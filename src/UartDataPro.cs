@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using TorlanexUartSWD;
 
 using System.Drawing;
 namespace GUart
