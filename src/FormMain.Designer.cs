@@ -405,6 +405,7 @@ namespace GUart
             this.rtbRev.Location = new System.Drawing.Point(236, 8);
             this.rtbRev.Name = "rtbRev";
             this.rtbRev.ReadOnly = true;
+            this.rtbRev.WordWrap = false;
             this.rtbRev.Size = new System.Drawing.Size(756, 440);
             this.rtbRev.Text = "";
             // 

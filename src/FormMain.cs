@@ -219,9 +219,11 @@ namespace GUart
 
         private void AppendText(Color color, string strText)
         {
-            rtbRev.Select(rtbRev.TextLength, 0);
+            int start = rtbRev.TextLength;
+            rtbRev.AppendText(strText);
+            rtbRev.Select(start, rtbRev.TextLength - start);
             rtbRev.SelectionColor = color;
-            rtbRev.SelectedText = strText;
+            rtbRev.Select(rtbRev.TextLength, 0);
             rtbRev.ScrollToCaret();
         }
 

@@ -608,14 +608,14 @@ namespace GUart
                     {
                         DataProTimer.Start();
                         SeriaThread = new Thread(new ThreadStart(StartDataTask));
-                        SeriaThread.Start();
                         SeriaThread.IsBackground = true;
+                        SeriaThread.Start();
                     }
                     else
                     {
                         SeriaThread = new Thread(new ThreadStart(SeriaDataProc));
-                        SeriaThread.Start();
                         SeriaThread.IsBackground = true;
+                        SeriaThread.Start();
                     }
                     Global.TotalRevCnt = 0;
 
