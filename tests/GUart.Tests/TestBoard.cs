@@ -87,12 +87,19 @@ namespace GUart.Tests
             return true;
         }
 
+        public static void ClosePort()
+        {
+            Global.serialproc.CloseSeriaPort();
+            // The receive loop of the last opening ends when it next sees the port closed.
+            Thread.Sleep(50);
+        }
+
         /// <summary>
         /// Opens Global.serialproc on the port as the window does, with fresh settings.
         /// </summary>
         public static void OpenPort(string strPort, bool bGData)
         {
-            Global.serialproc.CloseSeriaPort();
+            ClosePort();
             Global.usersets = new UserSet();
             UserSetSeria cfg = Global.usersets.seriacfg;
             cfg.strParaValid = "true";

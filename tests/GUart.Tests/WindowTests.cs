@@ -27,7 +27,7 @@ namespace GUart.Tests
         /// </summary>
         internal static FormMain NewWindow(string strSettings)
         {
-            Global.serialproc.CloseSeriaPort();
+            TestBoard.ClosePort();
             UserSetPro.FileName = Path.Combine(TestBoard.Dir, strSettings);
             File.Delete(UserSetPro.FileName);
             FormMain form = new FormMain();
