@@ -675,40 +675,34 @@ namespace GoodixBle
     }
 
     /// <summary>
-    /// An NVDS answer: status (ack), operation (pro), tag id, length, data.
+    /// An NVDS answer: status (ack), operation (pro), tag id (2), length (2), data.
     /// </summary>
     public class NvdsRes
     {
         public byte ack;
         public byte pro;
-        public ushort tagId;
         public byte[] arrData;
 
         public NvdsRes(byte[] arrPayload)
         {
             ack = arrPayload[0];
             pro = arrPayload[1];
-            tagId = BitConverter.ToUInt16(arrPayload, 2);
             arrData = new byte[Math.Min(BitConverter.ToUInt16(arrPayload, 4), arrPayload.Length - 6)];
             Array.Copy(arrPayload, 6, arrData, 0, arrData.Length);
         }
     }
 
     /// <summary>
-    /// An OTP answer: status (ack), operation (pro), address, length, data.
+    /// An OTP answer: status (ack), operation, address (4), length (2), data.
     /// </summary>
     public class OtpRes
     {
         public byte ack;
-        public byte pro;
-        public uint addr;
         public byte[] arrData;
 
         public OtpRes(byte[] arrPayload)
         {
             ack = arrPayload[0];
-            pro = arrPayload[1];
-            addr = BitConverter.ToUInt32(arrPayload, 2);
             arrData = new byte[Math.Min(BitConverter.ToUInt16(arrPayload, 6), arrPayload.Length - 8)];
             Array.Copy(arrPayload, 8, arrData, 0, arrData.Length);
         }

@@ -377,13 +377,21 @@ namespace GUart
             return strPath == "" ? Application.StartupPath : Path.GetDirectoryName(strPath);
         }
 
+        /// <summary>
+        /// The path the user picks in the dialog, or null.
+        /// </summary>
+        private string AskPath(FileDialog dlg, string strFilter, string strFolder)
+        {
+            dlg.Filter = strFilter;
+            dlg.InitialDirectory = strFolder;
+            return dlg.ShowDialog(this) == DialogResult.OK ? dlg.FileName : null;
+        }
+
         private void btnMultiSave_Click(object sender, EventArgs e)
         {
-            SaveFileDialog dlg = new SaveFileDialog();
-            dlg.Filter = "Multi-send list (*.xml)|*.xml";
-            dlg.InitialDirectory = MultiSendFolder();
-            if (dlg.ShowDialog(this) == DialogResult.OK)
-                SaveMultiList(dlg.FileName);
+            string strPath = AskPath(new SaveFileDialog(), "Multi-send list (*.xml)|*.xml", MultiSendFolder());
+            if (strPath != null)
+                SaveMultiList(strPath);
         }
 
         /// <summary>
@@ -400,11 +408,9 @@ namespace GUart
 
         private void btnMultiLoad_Click(object sender, EventArgs e)
         {
-            OpenFileDialog dlg = new OpenFileDialog();
-            dlg.Filter = "Multi-send list (*.xml)|*.xml";
-            dlg.InitialDirectory = MultiSendFolder();
-            if (dlg.ShowDialog(this) == DialogResult.OK)
-                LoadMultiList(dlg.FileName);
+            string strPath = AskPath(new OpenFileDialog(), "Multi-send list (*.xml)|*.xml", MultiSendFolder());
+            if (strPath != null)
+                LoadMultiList(strPath);
         }
 
         internal bool LoadMultiList(string strPath)
@@ -424,10 +430,8 @@ namespace GUart
 
         private void btnLoadCfg_Click(object sender, EventArgs e)
         {
-            OpenFileDialog dlg = new OpenFileDialog();
-            dlg.Filter = "Log config (*.xml)|*.xml";
-            dlg.InitialDirectory = Application.StartupPath;
-            if (dlg.ShowDialog(this) == DialogResult.OK && LoadGLogConfig(dlg.FileName))
+            string strPath = AskPath(new OpenFileDialog(), "Log config (*.xml)|*.xml", Application.StartupPath);
+            if (strPath != null && LoadGLogConfig(strPath))
                 FillGLogTypes();
         }
 
@@ -534,11 +538,9 @@ namespace GUart
 
         private void btnOpenLogFile_Click(object sender, EventArgs e)
         {
-            OpenFileDialog dlg = new OpenFileDialog();
-            dlg.Filter = "Log data (*.Bin)|*.Bin|All files (*.*)|*.*";
-            dlg.InitialDirectory = StreamFolder;
-            if (dlg.ShowDialog(this) == DialogResult.OK)
-                OpenLogFile(dlg.FileName);
+            string strPath = AskPath(new OpenFileDialog(), "Log data (*.Bin)|*.Bin|All files (*.*)|*.*", StreamFolder);
+            if (strPath != null)
+                OpenLogFile(strPath);
         }
 
         /// <summary>

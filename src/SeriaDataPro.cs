@@ -4627,6 +4627,7 @@ namespace GUart
         //Jump指令
         public bool Jump(ref FunRetInfo retInfo, uint jumpAddr)
         {
+            resetEventJump.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
                 return false;
@@ -4658,6 +4659,7 @@ namespace GUart
 
         public bool Jump(uint jumpAddr)
         {
+            resetEventJump.Reset();
             if (!CheckPortIsOpen())
                 return false;
             else

@@ -248,6 +248,7 @@ namespace GUart.Tests
         public void FailsOnAClosedPortABadArgumentAndNoAnswer()
         {
             uint val = 0;
+            Assert.True(dfu.Jump(0x01010000));
             Assert.False(dfu.WriteRam("2000100G", "00", "1", ref ri));
             Assert.Equal("FrameBuild fail !\r\n", ri.strErrInfo);
             Assert.False(dfu.WriteRam("20001000", "00", "2", ref ri));
@@ -258,6 +259,8 @@ namespace GUart.Tests
             Assert.False(dfu.ReadReg(0xA000C558, ref val, ref ri));
             Assert.Equal("No ack ! \r\n", ri.strErrInfo);
             Assert.Equal(Frame(Const.BLE_DFU_REG_RW, Const.REG_READ, 0x58, 0xC5, 0x00, 0xA0), TestBoard.PeerRead(13));
+            Assert.False(dfu.Jump(ref ri, 0x01010000));
+            Assert.Equal("No response ! \r\n", ri.strErrInfo);
 
             dfu.CloseSeriaPort();
             Assert.False(dfu.ReadReg(0xA000C558, ref val, ref ri));
