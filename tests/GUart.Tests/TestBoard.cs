@@ -27,6 +27,9 @@ namespace GUart.Tests
         static TestBoard()
         {
             UserSetPro.FileName = Path.Combine(Dir, "settings.xml");
+            // The program's loops and timers run on the thread pool, and the tests leave more of
+            // them waiting than one run of the program does.
+            ThreadPool.SetMinThreads(64, 64);
         }
 
         /// <summary>

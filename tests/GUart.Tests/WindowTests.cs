@@ -116,13 +116,14 @@ namespace GUart.Tests
         {
             FormMain form = OpenOn(TestBoard.RawPort);
             SerialPort peer = TestBoard.Peer;
-            TestBoard.PeerWrite("one\r\n");
-            Assert.True(TestBoard.WaitFor(() => form.rtbRev.Text.Contains("one")));
+            byte[] text = Encoding.GetEncoding("gb2312").GetBytes("one中\r\n");
+            peer.Write(text, 0, text.Length);
+            Assert.True(TestBoard.WaitFor(() => form.rtbRev.Text.Contains("one中")));
             form.chkRevHex.Checked = true;
             form.chkTimeLog.Checked = true;
             TestBoard.PeerWrite("AB\r\n");
             Assert.True(TestBoard.WaitFor(() => Regex.IsMatch(form.rtbRev.Text, @"\[\d{4}-\d\d-\d\d \d\d:\d\d:\d\d \d{3}\]41 42 0D 0A ")), form.rtbRev.Text);
-            Assert.True(TestBoard.WaitFor(() => form.lblRx.Text == "RX: 9"), form.lblRx.Text);
+            Assert.True(TestBoard.WaitFor(() => form.lblRx.Text == "RX: 11"), form.lblRx.Text);
         }
 
         [Fact]
