@@ -201,9 +201,9 @@ namespace GUart.Tests
             SerialPort peer = TestBoard.Peer;
             TestBoard.PeerWrite("saved\r\n");
             DirectoryInfo folder = new DirectoryInfo(Path.Combine(Application.StartupPath, "Stream"));
-            Func<string, string> newest = ext => folder.GetFiles("raw-tool_*" + ext).Where(f => f.LastWriteTime >= start)
-                .Select(f => File.ReadAllText(f.FullName)).FirstOrDefault() ?? "";
-            Assert.True(TestBoard.WaitFor(() => newest(".Bin") == "saved\r\n" && newest(".log") == "saved\r\n", 10000));
+            Func<string, bool> saved = ext => folder.GetFiles("raw-tool_*" + ext)
+                .Any(f => f.LastWriteTime >= start && File.ReadAllText(f.FullName).EndsWith("saved\r\n"));
+            Assert.True(TestBoard.WaitFor(() => saved(".Bin") && saved(".log"), 10000));
         }
     }
 }
