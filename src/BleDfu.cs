@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Text;
 using GUart;
 
 namespace GoodixBle
@@ -44,11 +43,12 @@ namespace GoodixBle
                 AddU16(frame, frameType);
                 AddU16(frame, payload.Count);
                 frame.AddRange(payload);
-                int checksum = 0;
-                for (int i = 2; i < frame.Count; i++)
-                    checksum += frame[i];
-                AddU16(frame, checksum);
-                return frame.ToArray();
+                frame.AddRange(new byte[2]);
+                byte[] arrFrame = frame.ToArray();
+                byte[] arrCheckSum = new byte[2];
+                Global.serialproc.CalcCheckSum(arrFrame, 2, arrFrame.Length - 4, arrCheckSum);
+                arrCheckSum.CopyTo(arrFrame, arrFrame.Length - 2);
+                return arrFrame;
             }
             catch (Exception ex)
             {
