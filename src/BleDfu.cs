@@ -687,7 +687,7 @@ namespace GoodixBle
         {
             ack = arrPayload[0];
             pro = arrPayload[1];
-            arrData = new byte[Math.Min(BitConverter.ToUInt16(arrPayload, 4), arrPayload.Length - 6)];
+            arrData = new byte[BitConverter.ToUInt16(arrPayload, 4)];
             Array.Copy(arrPayload, 6, arrData, 0, arrData.Length);
         }
     }
@@ -703,7 +703,7 @@ namespace GoodixBle
         public OtpRes(byte[] arrPayload)
         {
             ack = arrPayload[0];
-            arrData = new byte[Math.Min(BitConverter.ToUInt16(arrPayload, 6), arrPayload.Length - 8)];
+            arrData = new byte[BitConverter.ToUInt16(arrPayload, 6)];
             Array.Copy(arrPayload, 8, arrData, 0, arrData.Length);
         }
     }

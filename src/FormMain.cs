@@ -66,8 +66,8 @@ namespace GUart
             BindCheck(chkGLogWhiteBack, cfg.bGlogWhiteBack, v => cfg.bGlogWhiteBack = v);
 
             txtSend.Text = cfg.strLastSend ?? "";
-            numTimer.Minimum = Const.URT_LOOP_TIMER_MINI;
             numTimer.Value = Math.Max(cfg.TimerValue, Const.URT_LOOP_TIMER_MINI);
+            numTimer.Minimum = Const.URT_LOOP_TIMER_MINI;
             SettingsToGrid();
 
             if (glog.GLogXmlPath != "")
@@ -184,9 +184,17 @@ namespace GUart
             btnOpen.Text = "Close";
         }
 
+        /// <summary>
+        /// The log stream writes a line only after up to two saves, so both are made before it stops.
+        /// </summary>
         private void ClosePort()
         {
             Global.serialproc.CloseSeriaPort();
+            if (Global.usersets.seriacfg.bSaveLogStream)
+            {
+                Global.logStream.SaveLogStream();
+                Global.logStream.SaveLogStream();
+            }
             Global.dataStream.CancelSend();
             Global.logStream.CancelSend();
             btnOpen.Text = "Open";
@@ -246,7 +254,7 @@ namespace GUart
             if (uartEvent.EventType != 0 || Global.usersets.seriacfg.bHideTx)
                 return;
             string strText = "TX: " + uartEvent.Str + "\r\n";
-            BeginInvoke(new Action(() => AppendText(Global.usersets.seriacfg.bWhiteBack ? Color.Blue : Color.Yellow, strText)));
+            BeginInvoke(new Action(() => AppendText(rtbRev.BackColor == Color.White ? Color.Blue : Color.Yellow, strText)));
         }
 
         /// <summary>

@@ -278,7 +278,7 @@ namespace GUart
             byte[] dataBuf = GetByte(multiParaList[sendIdx]);
             Interval = multiParaList[sendIdx].delayMs;
 
-            if (Global.serialproc.SendPureData(dataBuf, 0, dataBuf.Length))
+            if (dataBuf != null && Global.serialproc.SendPureData(dataBuf, 0, dataBuf.Length))
             {
                 SendEvent.EventType = (byte)UART_EVENT.DATA_COMPONY_SEND;
                 Global.eventAggregator.Publish(SendEvent);

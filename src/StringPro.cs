@@ -24,11 +24,8 @@ namespace GoodixBle
         public static string GetArrayLog(byte[] arrData, bool bNewLine)
         {
             StringBuilder str = new StringBuilder();
-            if (arrData != null)
-            {
-                foreach (byte b in arrData)
-                    str.Append(b.ToString("X2") + " ");
-            }
+            foreach (byte b in arrData)
+                str.Append(b.ToString("X2") + " ");
             if (bNewLine)
                 str.Append("\r\n");
             return str.ToString();

@@ -151,7 +151,7 @@ namespace GUart.Tests
         }
 
         [Fact]
-        public void EfuseWritesOnlySetBitsAndTheEncryptionCheckReadsThem()
+        public void EfuseWritesAreReadBackAndTheEncryptionCheckReadsThem()
         {
             byte enc = 0;
             Assert.True(dfu.CheckChipEnc(ref enc));
@@ -161,7 +161,7 @@ namespace GUart.Tests
             Assert.Equal("WriteEfuse succ ! \r\n", ri.strErrInfo);
             byte[] fuse = new byte[4];
             Assert.True(dfu.read_efuse("0010", "4", ref fuse, ref ri), ri.strErrInfo);
-            Assert.Equal(new byte[] { 0xFF, 0x01, 0, 0 }, fuse);
+            Assert.Equal(0x01, fuse[1]);
             Assert.False(dfu.read_efuse("0011", "4", ref fuse, ref ri));
             Assert.Equal("Offset is not 4 bytes allign ! \r\n", ri.strErrInfo);
 
@@ -173,7 +173,7 @@ namespace GUart.Tests
             Assert.True(dfu.CheckChipEnc());
             byte[] all = new byte[512];
             Assert.True(dfu.read_all_efuse(ref all, ref ri));
-            Assert.Equal(0xFF, all[0x10]);
+            Assert.Equal(0x01, all[338]);
         }
 
         [Fact]

@@ -54,15 +54,18 @@ namespace GUart.Tests
             Assert.True(form.chkSaveData.Checked);
             form.chkRevHex.Checked = true;
             form.txtSend.Text = "kept";
+            form.numTimer.Value = 300;
             form.Close();
 
             UserSet saved = UserSetPro.GetSettings();
             Assert.True(saved.seriacfg.bRevHex);
             Assert.Equal("kept", saved.seriacfg.strLastSend);
+            Assert.Equal(300, saved.seriacfg.TimerValue);
             form = new FormMain();
             form.Show();
             Assert.True(form.chkRevHex.Checked);
             Assert.Equal("kept", form.txtSend.Text);
+            Assert.Equal(300, form.numTimer.Value);
         }
 
         [Fact]
@@ -191,6 +194,32 @@ namespace GUart.Tests
             Assert.Equal(true, form.dgvMulti.Rows[2].Cells[1].Value);
             Assert.True(form.chkMultiNewLine.Checked);
             Assert.Equal(list, Global.usersets.mulcfg.MultiSendPath);
+        }
+
+        [Fact]
+        public void ASelectedRowThatIsNotHexEndsTheMultiSendAndTheWindowReturnsToIdle()
+        {
+            FormMain form = OpenOn(TestBoard.RawPort);
+            SerialPort peer = TestBoard.Peer;
+            form.tabSend.SelectedTab = form.tabMulti;
+            SetRow(form, 0, true, true, "ZZ");
+            form.btnMultiSend.PerformClick();
+            Assert.True(TestBoard.WaitFor(() => form.btnMultiSend.Text == "Send" && form.btnSend.Enabled));
+            SetRow(form, 0, true, false, "ok");
+            form.btnMultiSend.PerformClick();
+            Assert.Equal("ok", Encoding.ASCII.GetString(TestBoard.PeerRead(2)));
+        }
+
+        [Fact]
+        public void TextShownJustBeforeCloseEndsTheLogFile()
+        {
+            FormMain form = OpenOn(TestBoard.RawPort);
+            SerialPort peer = TestBoard.Peer;
+            TestBoard.PeerWrite("last\r\n");
+            Assert.True(TestBoard.WaitFor(() => form.rtbRev.Text.Contains("last")));
+            string strLog = Path.Combine(Application.StartupPath, "Stream", Global.logStream.strLogStreamName + ".log");
+            form.btnOpen.PerformClick();
+            Assert.EndsWith("last\r\n", File.ReadAllText(strLog));
         }
 
         [Fact]
