@@ -26,6 +26,8 @@ namespace GUart
         private ManualResetEvent resetEvent;
         //定时器，用于自动控制
         private System.Timers.Timer timLoopCtrl;
+        // While set, the timer no longer wakes the save loop; ContinueSend clears it.
+        private bool bPause;
 
         public string strBaseFolder;
         public string strDataStreamName;
@@ -93,11 +95,15 @@ namespace GUart
         /// <summary>
         /// Runs on a timer thread. Setting the event lets the save loop in StartTask run one more
         /// pass. The loop resets it again after each pass, so each pass waits out one timer period.
+        /// While paused the event stays reset until ContinueSend.
         /// </summary>
         private void timLoopCtrlCallback()
         {
-            if (null != resetEvent)
-                resetEvent.Set();
+            lock (_objLock)
+            {
+                if (null != resetEvent && !bPause)
+                    resetEvent.Set();
+            }
         }
 
         public void BufMove(byte[] pData, int offset, int len)
@@ -136,15 +142,16 @@ namespace GUart
             {
                 if (System.IO.File.Exists(path) == false)
                     return null;
-                FileStream fs = new FileStream(path, FileMode.Open);
-                BinaryReader br = new BinaryReader(fs);
-                long numBytes = new FileInfo(path).Length;
-                byte[] _byteArr = new byte[numBytes];
-                // ReadBytes takes an int count, so numBytes is cast. The array made on the line
-                // above is replaced by the returned one.
-                _byteArr = br.ReadBytes((int)numBytes);
-                fs.Close();
-                return _byteArr;
+                using (FileStream fs = new FileStream(path, FileMode.Open))
+                {
+                    BinaryReader br = new BinaryReader(fs);
+                    long numBytes = new FileInfo(path).Length;
+                    byte[] _byteArr = new byte[numBytes];
+                    // ReadBytes takes an int count, so numBytes is cast. The array made on the line
+                    // above is replaced by the returned one.
+                    _byteArr = br.ReadBytes((int)numBytes);
+                    return _byteArr;
+                }
             }
         }
 
@@ -198,9 +205,10 @@ namespace GUart
                 // OpenOrCreate without truncation writes samp_arr from offset 0. This is correct
                 // only because samp_arr holds the old content plus the new bytes and is never
                 // shorter than the file.
-                FileStream fs1 = new FileStream(path, FileMode.OpenOrCreate, System.IO.FileAccess.Write);
-                fs1.Write(samp_arr, 0, samp_arr.Length);
-                fs1.Close();
+                using (FileStream fs1 = new FileStream(path, FileMode.OpenOrCreate, System.IO.FileAccess.Write))
+                {
+                    fs1.Write(samp_arr, 0, samp_arr.Length);
+                }
             }
         }
 
@@ -220,24 +228,32 @@ namespace GUart
         /// </summary>
         public void PauseSend()
         {
-            if (null != resetEvent)
-                resetEvent.Reset();
+            lock (_objLock)
+            {
+                bPause = true;
+                if (null != resetEvent)
+                    resetEvent.Reset();
+            }
         }
         /// <summary>
         /// 继续任务
         /// </summary>
         public void ContinueSend()
         {
-            if (null != resetEvent)
-                resetEvent.Set();
+            lock (_objLock)
+            {
+                bPause = false;
+                if (null != resetEvent)
+                    resetEvent.Set();
+            }
         }
         /// <summary>
         /// 取消任务(无法恢复)
         /// </summary>
         public void CancelSend()
         {
-            // Cancelling is final. The loop disposes resetEvent when it sees the token, so Pause
-            // and Continue must not be called after that.
+            // Cancelling is final, and wakes a paused loop. The loop disposes resetEvent when it
+            // sees the token, so Pause and Continue must not be called after that.
             if (null != tokenSource)
                 tokenSource.Cancel();
             if (null != save_thread)
@@ -276,8 +292,8 @@ namespace GUart
         {
             lock (_objLock)
             {
-                // The token is checked only at the top of each pass and after the wait. A pass
-                // that is running finishes its Execute before the loop exits.
+                // The token is checked at the top of each pass and after the wait, which the token
+                // also ends. A pass that is running finishes its Execute before the loop exits.
                 var task = Task.Factory.StartNew(() =>
                 {
                     while (true)
@@ -290,7 +306,7 @@ namespace GUart
                         }
 
                         //线程池阻东
-                        resetEvent.WaitOne();
+                        WaitHandle.WaitAny(new WaitHandle[] { resetEvent, token.WaitHandle });
 
                         if (token.IsCancellationRequested == true)
                         {
@@ -298,8 +314,15 @@ namespace GUart
                             return;
                         }
 
-                        // 执行方法
-                        Execute();
+                        // 执行方法; an error such as a full disk is logged and the next pass tries again
+                        try
+                        {
+                            Execute();
+                        }
+                        catch (System.Exception ex)
+                        {
+                            DebugCheck.WriteErrLog("DataStreamPro Execute", ex);
+                        }
 
                         //复位
                         resetEvent.Reset();

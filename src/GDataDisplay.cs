@@ -33,7 +33,10 @@ namespace GUart
   
         public void UpodataLogInfoClear( )
         {
-            GDataInfo.Clear();
+            lock (_objLock)
+            {
+                GDataInfo.Clear();
+            }
         }
         /// <summary>
         /// With update true, info is appended and null is returned; with update false, info is

@@ -29,12 +29,12 @@ namespace GUart
             LogTypeCorlorList = new List<Color>(65);
             GLogParaList = new List<GlogPara>();
             Color itemColor = new Color();
-            if (Global.usersets.seriacfg.bWhiteBack)
-                itemColor = System.Drawing.Color.White;
-            else
+            if (Global.usersets.seriacfg.bGlogWhiteBack)
                 itemColor = System.Drawing.Color.Black;
-            // All 65 colour slots start with the background colour, white or black, matching the
-            // capacity of 65.
+            else
+                itemColor = System.Drawing.Color.White;
+            // All 65 colour slots start with the colour that shows on the log view's background,
+            // black on white or white on black, matching the capacity of 65.
             for (int i = 0; i < 65; i++)
                 LogTypeCorlorList.Add(itemColor);
 

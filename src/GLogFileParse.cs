@@ -134,8 +134,9 @@ namespace GUart
                                 str_Filed = "[";
                                 for (j = 0; j < Global.log_cfg_data.auto.listPara[i].listFiled.Count; j++)
                                 {
-                                    // Only widths 1, 2 and 4 are decoded; any other width neither
-                                    // prints nor advances iArrIdx.
+                                    str_Filed_Detil = "";
+                                    // Only widths 1, 2 and 4 are decoded; any other width prints
+                                    // nothing and iArrIdx steps over it.
                                     if (Global.log_cfg_data.auto.listPara[i].listFiled[j].len == 1)/*1Byte*/
                                     {
                                         byte byTxt = (byte)(p_pkg_info.DataArr[iArrIdx]);
@@ -145,9 +146,8 @@ namespace GUart
                                         }
                                         else
                                         {
-                                            // When a field has named values and none match,
-                                            // str_Filed_Detil keeps the previous field's text, so
-                                            // that text is appended again.
+                                            // When a field has named values and none match, the
+                                            // field prints nothing.
                                             for (k = 0; k < Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem.Count; k++)
                                             {
                                                 if (Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem[k].value == byTxt)
@@ -208,6 +208,10 @@ namespace GUart
                                         }
                                         iArrIdx += 4;
                                     }
+                                    else
+                                    {
+                                        iArrIdx += Global.log_cfg_data.auto.listPara[i].listFiled[j].len;
+                                    }
                                     str_Filed += str_Filed_Detil;
                                 }
                                 str_Filed += "]";
@@ -267,8 +271,8 @@ namespace GUart
         {
             GLogInfo.Clear();
             AspenInBuffer = FilePro.BinFileRead(strFilePath);
-            // Reads .Length before the null check below, so a null result throws here.
-            AspenInRxIdx = AspenInBuffer.Length;
+            // A missing file gives null and nothing to parse.
+            AspenInRxIdx = AspenInBuffer == null ? 0 : AspenInBuffer.Length;
             int i = 0;
             int c_header_num = 0;
 
@@ -276,7 +280,7 @@ namespace GUart
             if (AspenInBuffer != null)
             {
                 // Pre-scan only to see whether any C7 D8 or C7 D9 header exists.
-                for (i = 0; i < (AspenInBuffer.Length - 5); i++)
+                for (i = 0; i <= (AspenInBuffer.Length - 5); i++)
                 {
                     if ((AspenInBuffer[i] == 0xC7) && ((AspenInBuffer[i + 1] == 0xD8) || (AspenInBuffer[i + 1] == 0xD9)))
                     {
@@ -293,7 +297,8 @@ namespace GUart
 
             byte error_check = 0;
             string lo_str = "";
-            while (AspenInRxIdx >= 5)
+            // Unlike the live parser, no more data will come, so a short tail of text is shown too.
+            while (AspenInRxIdx > 0)
             {
                 // Finds the first header; if none is found, i ends at AspenInRxIdx - 1.
                 for (i = 0; i < (AspenInRxIdx - 1); i++)
@@ -438,7 +443,8 @@ namespace GUart
                         }
                         Global.glog_packinfo.msg = lo_str;
                         chk = GetDisInfo(Global.glog_packinfo);
-                        GLogInfo.Add(chk);
+                        if (chk != null)
+                            GLogInfo.Add(chk);
                         if (frameHeader == 0xC7D9)
                         {
                             // Steps past the length byte, the data and the checksum.

@@ -126,8 +126,9 @@ namespace GUart
                                 str_Filed = "[";
                                 for (j = 0; j < Global.log_cfg_data.auto.listPara[i].listFiled.Count; j++)
                                 {
-                                    // Only widths 1, 2 and 4 are decoded; other widths neither
-                                    // print nor advance the index.
+                                    str_Filed_Detil = "";
+                                    // Only widths 1, 2 and 4 are decoded; other widths print
+                                    // nothing and are stepped over.
                                     if (Global.log_cfg_data.auto.listPara[i].listFiled[j].len == 1)/*1Byte*/
                                     {
                                         byte byTxt = (byte)(p_pkg_info.DataArr[iArrIdx]);
@@ -137,9 +138,8 @@ namespace GUart
                                         }
                                         else
                                         {
-                                            // When named values exist and none match,
-                                            // str_Filed_Detil keeps the previous field's text, so
-                                            // that text is appended again.
+                                            // When named values exist and none match, the field
+                                            // prints nothing.
                                             for (k = 0; k < Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem.Count; k++)
                                             {
                                                 if (Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem[k].value == byTxt)
@@ -198,6 +198,10 @@ namespace GUart
                                             }
                                         }
                                         iArrIdx += 4;
+                                    }
+                                    else
+                                    {
+                                        iArrIdx += Global.log_cfg_data.auto.listPara[i].listFiled[j].len;
                                     }
                                     str_Filed += str_Filed_Detil;
                                 }

@@ -44,6 +44,8 @@ namespace GUart
 
         //定时器，用于自动控制
         private System.Timers.Timer timLoopCtrl;
+        // While set, the timer no longer wakes the save loop; ContinueSend clears it.
+        private bool bPause;
         public string strBaseFolder;
         public string strLogStreamName;
 
@@ -153,8 +155,11 @@ namespace GUart
 
         private void timLoopCtrlCallback()
         {
-            if (null != resetEvent)
-                resetEvent.Set();
+            lock (_objLock)
+            {
+                if (null != resetEvent && !bPause)
+                    resetEvent.Set();
+            }
         }
 
         public byte[] BinFileRead(string path)
@@ -166,13 +171,14 @@ namespace GUart
             {
                 if (System.IO.File.Exists(path) == false)
                     return null;
-                FileStream fs = new FileStream(path, FileMode.Open);
-                BinaryReader br = new BinaryReader(fs);
-                long numBytes = new FileInfo(path).Length;
-                byte[] _byteArr = new byte[numBytes];
-                _byteArr = br.ReadBytes((int)numBytes);
-                fs.Close();
-                return _byteArr;
+                using (FileStream fs = new FileStream(path, FileMode.Open))
+                {
+                    BinaryReader br = new BinaryReader(fs);
+                    long numBytes = new FileInfo(path).Length;
+                    byte[] _byteArr = new byte[numBytes];
+                    _byteArr = br.ReadBytes((int)numBytes);
+                    return _byteArr;
+                }
             }
         }  
 
@@ -248,16 +254,24 @@ namespace GUart
         /// </summary>
         public void PauseSend()
         {
-            if (null != resetEvent)
-                resetEvent.Reset();
+            lock (_objLock)
+            {
+                bPause = true;
+                if (null != resetEvent)
+                    resetEvent.Reset();
+            }
         }
         /// <summary>
         /// 继续任务
         /// </summary>
         public void ContinueSend()
         {
-            if (null != resetEvent)
-                resetEvent.Set();
+            lock (_objLock)
+            {
+                bPause = false;
+                if (null != resetEvent)
+                    resetEvent.Set();
+            }
         }
         /// <summary>
         /// 取消任务(无法恢复)
@@ -304,8 +318,8 @@ namespace GUart
                             return;
                         }
 
-                        //线程池阻东
-                        resetEvent.WaitOne();
+                        //线程池阻东; a cancel also ends the wait
+                        WaitHandle.WaitAny(new WaitHandle[] { resetEvent, token.WaitHandle });
 
                         if (token.IsCancellationRequested == true)
                         {
@@ -313,8 +327,15 @@ namespace GUart
                             return;
                         }
 
-                        // 执行方法
-                        Execute();
+                        // 执行方法; an error such as a full disk is logged and the next pass tries again
+                        try
+                        {
+                            Execute();
+                        }
+                        catch (System.Exception ex)
+                        {
+                            DebugCheck.WriteErrLog("LogSteamPro Execute", ex);
+                        }
 
                         //复位
                         resetEvent.Reset();

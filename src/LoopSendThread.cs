@@ -24,6 +24,8 @@ namespace GUart
         private int SendIdx;
         private bool bCurSingleSend;
         private bool bLoopSend;
+        // While set, the timer no longer wakes the send loop; ContinueSend clears it.
+        private bool bPause;
 
         private System.Timers.Timer timLoopCtrl;
 
@@ -44,9 +46,12 @@ namespace GUart
 
         private void timLoopCtrlCallback()
         {
-            // Releases the send loop for the next round once the interval has elapsed.
-            if (resetEvent != null)
-                resetEvent.Set();
+            // Releases the send loop for the next round once the interval has elapsed, unless paused.
+            lock (_objLock)
+            {
+                if (resetEvent != null && !bPause)
+                    resetEvent.Set();
+            }
         }
 
         #region interface
@@ -152,8 +157,12 @@ namespace GUart
         {
             if(stw != null)
                 stw.Stop();
-            if (resetEvent != null)
-                resetEvent.Reset();
+            lock (_objLock)
+            {
+                bPause = true;
+                if (resetEvent != null)
+                    resetEvent.Reset();
+            }
         }
         /// <summary>
         /// continue loop send
@@ -161,9 +170,13 @@ namespace GUart
         public void ContinueSend()
         {
             if (stw != null)
-                stw.Restart();
-            if (resetEvent != null)
-                resetEvent.Set();
+                stw.Start();
+            lock (_objLock)
+            {
+                bPause = false;
+                if (resetEvent != null)
+                    resetEvent.Set();
+            }
         }
         /// <summary>
         /// cancel loop send
@@ -172,8 +185,7 @@ namespace GUart
         {
             if(stw != null)
                 stw.Stop();
-            // The cancel request is checked only around WaitOne, so a paused loop stays blocked
-            // until the event is set.
+            // The cancel request also ends the loop's wait, so a paused loop stops too.
             if (tokenSource != null)
                 tokenSource.Cancel();
             if (loop_send_thread != null)
@@ -266,7 +278,7 @@ namespace GUart
                             Global.eventAggregator.Publish(UiEvent);
                             return;
                         }
-                        resetEvent.WaitOne();
+                        WaitHandle.WaitAny(new WaitHandle[] { resetEvent, token.WaitHandle });
                         // Checked again after waking, because cancellation may arrive while the
                         // loop is blocked.
                         if (token.IsCancellationRequested)

@@ -73,6 +73,8 @@ namespace GUart
         private CancellationTokenSource tokenSource;
         private CancellationToken token;
         private ManualResetEvent resetEvent;
+        // While set, the delay timer no longer wakes the send loop; ContinueSend clears it.
+        private bool bPause;
         #endregion
         int SendIdx;
         bool bLoopSend;
@@ -95,8 +97,11 @@ namespace GUart
 
         private void timLoopCtrlCallback()
         {
-            if (resetEvent != null)
-                resetEvent.Set();
+            lock (_objLock)
+            {
+                if (resetEvent != null && !bPause)
+                    resetEvent.Set();
+            }
         }
 
         public UartEventNotifier SendEvent = new UartEventNotifier();
@@ -153,16 +158,24 @@ namespace GUart
         {
             if (stw != null)
                 stw.Stop();
-            if (resetEvent != null)
-                resetEvent.Reset();
+            lock (_objLock)
+            {
+                bPause = true;
+                if (resetEvent != null)
+                    resetEvent.Reset();
+            }
         }
 
         public void ContinueSend()
         {
             if (stw != null)
-                stw.Restart();
-            if (resetEvent != null)
-                resetEvent.Set();
+                stw.Start();
+            lock (_objLock)
+            {
+                bPause = false;
+                if (resetEvent != null)
+                    resetEvent.Set();
+            }
         }
 
         public void CancelSend()
@@ -312,8 +325,8 @@ namespace GUart
                         break;
                     }
                     // Blocks while paused or while the delay runs. ContinueSend sets the event at
-                    // once, so a resume does not wait out the rest of a delay.
-                    resetEvent.WaitOne();
+                    // once, so a resume does not wait out the rest of a delay; a cancel ends it too.
+                    WaitHandle.WaitAny(new WaitHandle[] { resetEvent, token.WaitHandle });
                     // Checked again after the wait so a cancel that arrives during the delay stops
                     // the run before one more entry is sent.
                     if (token.IsCancellationRequested)

@@ -501,7 +501,7 @@ namespace GUart
 
             tokenSourceData = new CancellationTokenSource();
             resetEventData = new ManualResetEvent(false);
-            tokenData = tokenSource.Token;
+            tokenData = tokenSourceData.Token;
         }
 
         /// <summary>
@@ -518,7 +518,8 @@ namespace GUart
         public void CancelDataPro()
         {
             tokenSourceData.Cancel();
-            data_pro_thread.Abort();
+            if (data_pro_thread != null)
+                data_pro_thread.Abort();
         }
 
         private Thread data_pro_thread = null;
@@ -1249,14 +1250,15 @@ namespace GUart
                             str = "";
                             for (int i = 0; i < RevByteArray.Length; i++)
                             {
-                                DebugInfo(DateTime.Now.ToString("HH:mm:ss fff") + "             GetIspRes");
-                                PauseSend();
-
-                                UiEvent.EventType = 0;
-                                UiEvent.info = str;
-                                Global.eventAggregator.Publish(UiEvent);
-
+                                str += AspenInBuffer[offset + i].ToString("X2");
+                                str += " ";
                             }
+                            DebugInfo(DateTime.Now.ToString("HH:mm:ss fff") + "             GetIspRes");
+                            PauseSend();
+
+                            UiEvent.EventType = 0;
+                            UiEvent.info = str;
+                            Global.eventAggregator.Publish(UiEvent);
                             str += "\r\n";
                             arrSync = new DfuEventNotifier();
                             arrSync.FrameType = dfuEventNotify.FrameType;
@@ -1592,7 +1594,10 @@ namespace GUart
         public void PauseSend()
         {
             stw.Stop();
-            resetEvent.Reset();
+            // Once CancelSend ends the loop its event is disposed, and a late handshake reply must
+            // not stop the receive processing that calls this.
+            if (!token.IsCancellationRequested)
+                resetEvent.Reset();
         }
 
         /// <summary>
@@ -1710,7 +1715,9 @@ namespace GUart
             else
             {
                 System.Threading.Interlocked.Exchange(ref inSendData, 0);
-                StartIspCheck();
+                // One handshake loop serves every call; ContinueSend below wakes it again.
+                if (loop_send_thread == null)
+                    StartIspCheck();
                 if (bReset)
                     AutoResetDev();
                 ContinueSend();
@@ -2491,7 +2498,7 @@ namespace GUart
                     bEflash = true;
                     timEflash.Start();
                     resetEventEflash.WaitOne();
-                    return true;
+                    return bEflash;
                 }
             }
         }
@@ -5142,6 +5149,8 @@ namespace GUart
         }
         public bool ResetDut(byte cmd)
         {
+            // A fresh event, timer and AckCnt of 0, as the other overload, so the timeout can fire.
+            ResetDutInit();
             arrSync = new DfuEventNotifier();
             resetEventGuResetDut.Reset();
             if (!CheckPortIsOpen())

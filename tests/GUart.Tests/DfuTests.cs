@@ -35,6 +35,31 @@ namespace GUart.Tests
             Assert.True(dfu.Reset(null, ref ri), ri.strErrInfo);
         }
 
+        /// <summary>
+        /// On a second SeriaDataPro, since neither cancel can be undone.
+        /// </summary>
+        [Fact]
+        public void CancellingTheHandshakeKeepsTheReceivingWhichItsOwnCancelStops()
+        {
+            TestBoard.ClosePort();
+            SeriaDataPro other = new SeriaDataPro();
+            other.SetSeriaPara(Global.usersets.seriacfg);
+            Assert.True(other.OpenSeriaPort());
+            try
+            {
+                VersionInfo ver = null;
+                Assert.True(other.EnterDfu(false, ref ri), ri.strErrInfo);
+                other.CancelSend();
+                Assert.True(other.GetInfo(ref ver, ref ri), ri.strErrInfo);
+                other.CancelDataPro();
+                Assert.False(other.GetInfo(ref ver, ref ri));
+            }
+            finally
+            {
+                other.CloseSeriaPort();
+            }
+        }
+
         [Fact]
         public void WritesRamAndReadsItBack()
         {
@@ -261,6 +286,16 @@ namespace GUart.Tests
             Assert.Equal(Frame(Const.BLE_DFU_REG_RW, Const.REG_READ, 0x58, 0xC5, 0x00, 0xA0), TestBoard.PeerRead(13));
             Assert.False(dfu.Jump(ref ri, 0x01010000));
             Assert.Equal("No response ! \r\n", ri.strErrInfo);
+            Assert.False(dfu.EraseFlash("01000000", Const.FLASH_ERASE_TYPE_IN_PAGE));
+            // A reset that was answered before does not keep a later one from timing out.
+            Task<bool> reset = Task.Run(() => dfu.ResetDut(Const.DUT_RESET, ref ri));
+            TestBoard.PeerRead(9);
+            byte[] done = Frame(Const.PLT_RESET_DUT, 0x03);
+            peer.Write(done, 0, done.Length);
+            Assert.True(reset.Result, ri.strErrInfo);
+            Task<bool> silent = Task.Run(() => dfu.ResetDut(Const.DUT_RESET));
+            Assert.True(silent.Wait(6000));
+            Assert.False(silent.Result);
 
             dfu.CloseSeriaPort();
             Assert.False(dfu.ReadReg(0xA000C558, ref val, ref ri));

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -163,6 +164,53 @@ namespace GUart.Tests
             Assert.Equal(0, peer.BytesToRead);
         }
 
+        /// <summary>
+        /// The timer send or multi-send that the window runs; the window itself never pauses them.
+        /// </summary>
+        private static T Running<T>(FormMain form, string strField)
+        {
+            return (T)typeof(FormMain).GetField(strField, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        /// <summary>
+        /// Paused while it sends, nothing comes; continued, it sends again; then it is paused again.
+        /// </summary>
+        private static void AssertPausedThenContinued(Action pause, Action resume, string strSent)
+        {
+            SerialPort peer = TestBoard.Peer;
+            Assert.Equal(strSent + strSent + strSent, Encoding.ASCII.GetString(TestBoard.PeerRead(3 * strSent.Length)));
+            pause();
+            Thread.Sleep(300);
+            peer.DiscardInBuffer();
+            Thread.Sleep(300);
+            Assert.Equal(0, peer.BytesToRead);
+            resume();
+            Assert.Equal(strSent, Encoding.ASCII.GetString(TestBoard.PeerRead(strSent.Length)));
+            pause();
+        }
+
+        [Fact]
+        public void APausedTimerSendOrMultiSendWaitsUntilContinuedAndEndsWhenStoppedWhilePaused()
+        {
+            FormMain form = OpenOn(TestBoard.RawPort);
+            form.txtSend.Text = "T";
+            form.chkTimerSend.Checked = true;
+            form.btnSend.PerformClick();
+            LoopSendThread loop = Running<LoopSendThread>(form, "loopSend");
+            AssertPausedThenContinued(loop.PauseSend, loop.ContinueSend, "T");
+            form.btnSend.PerformClick();
+            Assert.True(TestBoard.WaitFor(() => form.btnSend.Text == "Send"));
+
+            form.tabSend.SelectedTab = form.tabMulti;
+            SetRow(form, 0, true, false, "M");
+            form.chkMultiLoop.Checked = true;
+            form.btnMultiSend.PerformClick();
+            MultiSendPro multi = Running<MultiSendPro>(form, "multiSend");
+            AssertPausedThenContinued(multi.PauseSend, multi.ContinueSend, "M");
+            form.btnMultiSend.PerformClick();
+            Assert.True(TestBoard.WaitFor(() => form.btnMultiSend.Text == "Send" && form.btnSend.Enabled));
+        }
+
         private static void SetRow(FormMain form, int row, bool bSel, bool bHex, string strData)
         {
             form.dgvMulti.Rows[row].Cells[0].Value = bSel;
@@ -233,6 +281,15 @@ namespace GUart.Tests
             Func<string, bool> saved = ext => folder.GetFiles("raw-tool_*" + ext)
                 .Any(f => f.LastWriteTime >= start && File.ReadAllText(f.FullName).EndsWith("saved\r\n"));
             Assert.True(TestBoard.WaitFor(() => saved(".Bin") && saved(".log"), 10000));
+
+            string strBin = Path.Combine(folder.FullName, Global.dataStream.strDataStreamName + ".Bin");
+            Global.dataStream.PauseSend();
+            Thread.Sleep(600);
+            TestBoard.PeerWrite("held\r\n");
+            Thread.Sleep(1500);
+            Assert.DoesNotContain("held", File.ReadAllText(strBin));
+            Global.dataStream.ContinueSend();
+            Assert.True(TestBoard.WaitFor(() => File.ReadAllText(strBin).EndsWith("held\r\n")));
         }
     }
 }
