@@ -119,8 +119,8 @@ namespace GUart
         public const short DTM_END_OPCODE = 0x201F;
 
         //PPK
-        public const byte BLE_PPK_PREMBLE_G = 0x47;
-        public const byte BLE_PPK_PREMBLE_D = 0x44;
+        public const byte BLE_PPK_PREAMBLE_G = 0x47;
+        public const byte BLE_PPK_PREAMBLE_D = 0x44;
         public const int PPK_TIMER = 20000;
         /// <summary>
         /// Incoming PPK frames shorter than 9 bytes are not treated as complete.
@@ -140,8 +140,8 @@ namespace GUart
         public const uint PPK_ACK = 0xF1;
 
         //PLT
-        public const byte BLE_PLT_PREMBLE_G = 0x47;
-        public const byte BLE_PLT_PREMBLE_D = 0x44;
+        public const byte BLE_PLT_PREAMBLE_G = 0x47;
+        public const byte BLE_PLT_PREAMBLE_D = 0x44;
         public const int PLT_TIMER = 20000;
         public const int PLT_REVPKG_MINLEN = 9;
 
@@ -183,7 +183,7 @@ namespace GUart
         /// This set holds the same values as BIN_* lower in the file, and the two sets must stay
         /// equal if both are compared against one result.
         /// </summary>
-        public const byte PLT_BIN_UNKOWN = 0xFF;
+        public const byte PLT_BIN_UNKNOWN = 0xFF;
         public const byte PLT_BIN_ENCRYPTED = 0x01;
         public const byte PLT_BIN_UNENCRYPTED = 0x02;
         public const byte PLT_BIN_CHECKSUM_ERR = 0x03;
@@ -414,7 +414,7 @@ namespace GUart
         public const short BLE_DFU_RESET_DATA = 0x4444;
 
         //fw type
-        public const byte FIRMWARE_UNKOWN = 0x00;
+        public const byte FIRMWARE_UNKNOWN = 0x00;
         public const byte FIRMWARE_UNENC = 0x01;
         public const byte FIRMWARE_ENC = 0x02;
 
@@ -457,7 +457,7 @@ namespace GUart
         public const byte FW_UPDATE_RES_NEXT = 0x82;
         public const byte FW_UPDATE_RES_RESEND = 0x83;
         public const byte FW_UPDATE_RES_COMPLETE = 0x84;
-        public const byte FW_UPDATE_RES_COMFIRM = 0x85;
+        public const byte FW_UPDATE_RES_CONFIRM = 0x85;
         public const byte FW_UPDATE_RES_INVALID = 0x86;
         public const byte FW_UPDATE_RES_ERASED = 0x87;
 
@@ -743,7 +743,7 @@ namespace GUart
         /// <summary>
         /// Same values as the PLT_BIN_* set above; 0xFF means unknown.
         /// </summary>
-        public const byte BIN_UNKOWN = 0xFF;
+        public const byte BIN_UNKNOWN = 0xFF;
         public const byte BIN_ENCRYPTED = 0x01;
         public const byte BIN_UNENCRYPTED = 0x02;
         public const byte BIN_CHECKSUM_ERR = 0x03;
@@ -811,7 +811,7 @@ namespace GUart
         public uint BL_LOAD_INFO = 0x00000100;
         public uint BL_INFO_BACKUP = 0x00000200;
         public uint BL_FW_SIGNATURE = 0x00000400;
-        public uint BL_CHECK_RSA_PUBLIC_KEY_HASK = 0x00000800;
+        public uint BL_CHECK_RSA_PUBLIC_KEY_HASH = 0x00000800;
         public uint BL_CHECK_RSA_SIGNATURE = 0x00001000;
         public uint BL_CHECK_PRODUCT_ID = 0x00002000;
         public uint BL_GENERATE_ECIES_KEY = 0x00004000;

@@ -207,9 +207,9 @@ namespace GUart
         private void tmrDisplay_Tick(object sender, EventArgs e)
         {
             if (Global.usersets.glogcfg.bGLog)
-                ShowInfo(Global.GlogPro.UpodataLogInfo(false, null));
+                ShowInfo(Global.GlogPro.UpdateLogInfo(false, null));
             else
-                ShowInfo(Global.GdataPro.UpodataLogInfo(false, null));
+                ShowInfo(Global.GdataPro.UpdateLogInfo(false, null));
             lblRx.Text = "RX: " + Global.TotalRevCnt;
             lblTx.Text = "TX: " + Global.TotalSendCnt;
         }
@@ -504,12 +504,12 @@ namespace GUart
             for (int i = 0; i <= GLOG_USER_IDX; i++)
             {
                 glog.GLogTypeSelList.Add("true");
-                Global.GlogPro.LogTypeCorlorList[i] = DefaultLogColor();
+                Global.GlogPro.LogTypeColorList[i] = DefaultLogColor();
             }
             foreach (GlogPara para in Global.GlogPro.GLogParaList)
             {
                 glog.GLogTypeSelList[para.TypeIndex] = para.bSelected ? "true" : "false";
-                Global.GlogPro.LogTypeCorlorList[para.TypeIndex] = ColorTranslator.FromHtml(para.strLogColor);
+                Global.GlogPro.LogTypeColorList[para.TypeIndex] = ColorTranslator.FromHtml(para.strLogColor);
                 if (para.TypeIndex == GLOG_USER_IDX)
                 {
                     glog.bUserAppLogSel = para.bSelected;
@@ -558,7 +558,7 @@ namespace GUart
         internal void OpenLogFile(string strPath)
         {
             List<cDisplayInfo> listFile = new GLogFileParse().ParseFile(strPath);
-            List<cDisplayInfo> listQueued = Global.GlogPro.UpodataLogInfo(false, null);
+            List<cDisplayInfo> listQueued = Global.GlogPro.UpdateLogInfo(false, null);
             if (listQueued != null)
                 ShowInfo(listQueued.FindAll(info => !listFile.Contains(info)));
             ShowInfo(listFile);

@@ -12,7 +12,7 @@ namespace GUart
     public class GDataDisplay
     {
         public List<cDisplayInfo> GDataInfo;
-        public List<Color> LogTypeCorlorList;
+        public List<Color> LogTypeColorList;
         public RichTextBox userRichBox;
         public bool bUserLogHex;
 
@@ -26,12 +26,12 @@ namespace GUart
         public GDataDisplay()
         {
             GDataInfo = new List<cDisplayInfo>();
-            LogTypeCorlorList = new List<Color>(65);
+            LogTypeColorList = new List<Color>(65);
             bUserLogHex = true;
         }
 
   
-        public void UpodataLogInfoClear( )
+        public void UpdateLogInfoClear( )
         {
             lock (_objLock)
             {
@@ -42,7 +42,7 @@ namespace GUart
         /// With update true, info is appended and null is returned; with update false, info is
         /// ignored, and the whole queue is returned and emptied, or null if it was empty.
         /// </summary>
-        public List<cDisplayInfo> UpodataLogInfo(bool update,cDisplayInfo info)
+        public List<cDisplayInfo> UpdateLogInfo(bool update,cDisplayInfo info)
         {
             object syncObj = _objLock;
             List<cDisplayInfo> tempLog = new List<cDisplayInfo>();

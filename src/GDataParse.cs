@@ -367,9 +367,9 @@ namespace GUart
                 fontColor = System.Drawing.Color.SpringGreen;
             cDisplayInfo tempInfo = new cDisplayInfo(fontColor, strDataLog);
 
-                    Global.GdataPro.UpodataLogInfo(true, tempInfo);
+                    Global.GdataPro.UpdateLogInfo(true, tempInfo);
                     // Each entry goes both to the on-screen queue and to the log stream.
-                    Global.logStream.UpodataLogInfo(false, tempInfo.info);
+                    Global.logStream.UpdateLogInfo(false, tempInfo.info);
 
                 Global.bPushFlag = false;
                 
@@ -452,8 +452,8 @@ namespace GUart
                                 else
                                     fontColor = System.Drawing.Color.SpringGreen;
                                 cDisplayInfo tempInfo = new cDisplayInfo(fontColor, strDataLog);
-                                Global.GdataPro.UpodataLogInfo(true, tempInfo);
-                                Global.logStream.UpodataLogInfo(false, tempInfo.info);
+                                Global.GdataPro.UpdateLogInfo(true, tempInfo);
+                                Global.logStream.UpdateLogInfo(false, tempInfo.info);
                             preOffset = pos;
                         //继续下一次
                             pos = FindRNPro(preOffset);
@@ -545,8 +545,8 @@ namespace GUart
                     fontColor = System.Drawing.Color.SpringGreen;
                 cDisplayInfo tempInfo = new cDisplayInfo(fontColor, strDataLog);
 
-                Global.GdataPro.UpodataLogInfo(true, tempInfo);
-                Global.logStream.UpodataLogInfo(false, tempInfo.info);
+                Global.GdataPro.UpdateLogInfo(true, tempInfo);
+                Global.logStream.UpdateLogInfo(false, tempInfo.info);
             }
         }
 
@@ -620,8 +620,8 @@ namespace GUart
                     else
                         fontColor = System.Drawing.Color.SpringGreen;
                     cDisplayInfo tempInfo = new cDisplayInfo(fontColor, strDataLog);
-                    Global.GdataPro.UpodataLogInfo(true, tempInfo);
-                    Global.logStream.UpodataLogInfo(false, tempInfo.info);
+                    Global.GdataPro.UpdateLogInfo(true, tempInfo);
+                    Global.logStream.UpdateLogInfo(false, tempInfo.info);
                 preOffset = pos;
                 //继续下一次
                 pos = FindRNPro(preOffset);

@@ -11,7 +11,7 @@ namespace GUart
     public class GLogDisplay
     {
         public List<cDisplayInfo> GLogInfo;
-        public List<Color> LogTypeCorlorList;
+        public List<Color> LogTypeColorList;
         public RichTextBox userRichBox;
         public bool bUserLogHex;
 
@@ -26,7 +26,7 @@ namespace GUart
         public GLogDisplay()
         {
             GLogInfo = new List<cDisplayInfo>();
-            LogTypeCorlorList = new List<Color>(65);
+            LogTypeColorList = new List<Color>(65);
             GLogParaList = new List<GlogPara>();
             Color itemColor = new Color();
             if (Global.usersets.seriacfg.bGlogWhiteBack)
@@ -36,7 +36,7 @@ namespace GUart
             // All 65 colour slots start with the colour that shows on the log view's background,
             // black on white or white on black, matching the capacity of 65.
             for (int i = 0; i < 65; i++)
-                LogTypeCorlorList.Add(itemColor);
+                LogTypeColorList.Add(itemColor);
 
         
         bUserLogHex = true;
@@ -46,7 +46,7 @@ namespace GUart
         /// With update true, info is appended and null is returned. With update false, the queue is
         /// returned and emptied, or null if it was empty.
         /// </summary>
-        public List<cDisplayInfo> UpodataLogInfo(bool update, cDisplayInfo info)
+        public List<cDisplayInfo> UpdateLogInfo(bool update, cDisplayInfo info)
         {
             object syncObj = _objLock;
             List<cDisplayInfo> tempLog = new List<cDisplayInfo>();

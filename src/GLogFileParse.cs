@@ -65,25 +65,25 @@ namespace GUart
                 //生成字符串数据格式                 
                 string str_Type = "";
                 string str_Info = "";
-                string str_Filed = "";
+                string str_Field = "";
                 string str_rawdata = "";
 
                 int i = 0;
                 int j = 0;
                 int k = 0;
-                string strTypeDesription = "";
-                string strInfoDesription = "";               
+                string strTypeDescription = "";
+                string strInfoDescription = "";               
 
                 /*info*/
                 str_Type = "[Type :0x" + p_pkg_info.Type.ToString("X2") + "]";
-                // Falls back to the hex type when no configured type matches; strTypeDesription
+                // Falls back to the hex type when no configured type matches; strTypeDescription
                 // then stays empty and no info or field lookup can match by name.
                 for (i = 0; i < Global.log_cfg_data.auto.logtype.listLogTypeItem.Count; i++)
                 {
                     if (p_pkg_info.Type == Global.log_cfg_data.auto.logtype.listLogTypeItem[i].value)
                     {
                         str_Type = "[" + Global.log_cfg_data.auto.logtype.listLogTypeItem[i].key + "]";
-                        strTypeDesription = Global.log_cfg_data.auto.logtype.listLogTypeItem[i].key;
+                        strTypeDescription = Global.log_cfg_data.auto.logtype.listLogTypeItem[i].key;
                         break;
                     }
                 }
@@ -92,14 +92,14 @@ namespace GUart
                 // name, so the same info value can mean different things per type.
                 for (i = 0; i < Global.log_cfg_data.auto.listLogInfo.Count; i++)
                 {
-                    if (Global.log_cfg_data.auto.listLogInfo[i].name == strTypeDesription)
+                    if (Global.log_cfg_data.auto.listLogInfo[i].name == strTypeDescription)
                     {
                         for (j = 0; j < Global.log_cfg_data.auto.listLogInfo[i].listLogInfoItem.Count; j++)
                         {
                             if (p_pkg_info.Info == Global.log_cfg_data.auto.listLogInfo[i].listLogInfoItem[j].value)
                             {
                                 str_Info = "[" + Global.log_cfg_data.auto.listLogInfo[i].listLogInfoItem[j].key + "]";
-                                strInfoDesription = Global.log_cfg_data.auto.listLogInfo[i].listLogInfoItem[j].key;
+                                strInfoDescription = Global.log_cfg_data.auto.listLogInfo[i].listLogInfoItem[j].key;
                                 break;
                             }
                         }
@@ -108,58 +108,58 @@ namespace GUart
                 /*filed*/
                 if (p_pkg_info.DataLen != 0)
                 {
-                    str_Filed = "";
-                    string str_Filed_Detil = "";
+                    str_Field = "";
+                    string str_Field_Detail = "";
                     for (i = 0; i < Global.log_cfg_data.auto.listPara.Count; i++)
                     {
                         // Field bytes start after the 5 header bytes (2 header, 2 type/info, 1
                         // length).
                         byte iArrIdx = 5;/*Start*/
                         // If several configured entries match the same type and info, the last one
-                        // that matches wins, since str_Filed is overwritten each time.
-                        if ((strTypeDesription == Global.log_cfg_data.auto.listPara[i].logtype) && (strInfoDesription == Global.log_cfg_data.auto.listPara[i].loginfo))
+                        // that matches wins, since str_Field is overwritten each time.
+                        if ((strTypeDescription == Global.log_cfg_data.auto.listPara[i].logtype) && (strInfoDescription == Global.log_cfg_data.auto.listPara[i].loginfo))
                         {
                             /*check data leg */
                             byte txtLen = 0;
-                            for (k = 0; k < Global.log_cfg_data.auto.listPara[i].listFiled.Count; k++)
+                            for (k = 0; k < Global.log_cfg_data.auto.listPara[i].listField.Count; k++)
                             {
                                 // The summed byte widths must equal the packet's data length,
                                 // otherwise the layout is rejected rather than decoding past the
                                 // real data. The sum is a byte, so widths totalling 256 or more
                                 // wrap.
-                                txtLen += Global.log_cfg_data.auto.listPara[i].listFiled[k].len;
+                                txtLen += Global.log_cfg_data.auto.listPara[i].listField[k].len;
                             }
                             if (txtLen == p_pkg_info.DataLen)
                             {
-                                str_Filed = "[";
-                                for (j = 0; j < Global.log_cfg_data.auto.listPara[i].listFiled.Count; j++)
+                                str_Field = "[";
+                                for (j = 0; j < Global.log_cfg_data.auto.listPara[i].listField.Count; j++)
                                 {
-                                    str_Filed_Detil = "";
+                                    str_Field_Detail = "";
                                     // Only widths 1, 2 and 4 are decoded; any other width prints
                                     // nothing and iArrIdx steps over it.
-                                    if (Global.log_cfg_data.auto.listPara[i].listFiled[j].len == 1)/*1Byte*/
+                                    if (Global.log_cfg_data.auto.listPara[i].listField[j].len == 1)/*1Byte*/
                                     {
                                         byte byTxt = (byte)(p_pkg_info.DataArr[iArrIdx]);
-                                        if (Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem.Count == 0)
+                                        if (Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem.Count == 0)
                                         {
-                                            str_Filed_Detil = Global.log_cfg_data.auto.listPara[i].listFiled[j].description + byTxt.ToString() + "( 0x" + byTxt.ToString("X2") + ")";
+                                            str_Field_Detail = Global.log_cfg_data.auto.listPara[i].listField[j].description + byTxt.ToString() + "( 0x" + byTxt.ToString("X2") + ")";
                                         }
                                         else
                                         {
                                             // When a field has named values and none match, the
                                             // field prints nothing.
-                                            for (k = 0; k < Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem.Count; k++)
+                                            for (k = 0; k < Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem.Count; k++)
                                             {
-                                                if (Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem[k].value == byTxt)
+                                                if (Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem[k].value == byTxt)
                                                 {
-                                                    str_Filed_Detil = Global.log_cfg_data.auto.listPara[i].listFiled[j].description + Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem[k].key + ";";
+                                                    str_Field_Detail = Global.log_cfg_data.auto.listPara[i].listField[j].description + Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem[k].key + ";";
                                                     break;
                                                 }
                                             }
                                         }
                                         iArrIdx += 1;
                                     }
-                                    else if (Global.log_cfg_data.auto.listPara[i].listFiled[j].len == 2)/*2Byte*/
+                                    else if (Global.log_cfg_data.auto.listPara[i].listField[j].len == 2)/*2Byte*/
                                     {
                                         // Two-byte fields are little-endian: bytes 0x34 0x12 give
                                         // 0x1234 = 4660.
@@ -167,41 +167,41 @@ namespace GUart
                                         int byTxt_l8 = (int)(p_pkg_info.DataArr[iArrIdx + 0]);
                                         ushort iTxt = (ushort)(byTxt_h8 << 8 | byTxt_l8);
 
-                                        if (Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem.Count == 0)
+                                        if (Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem.Count == 0)
                                         {
-                                            str_Filed_Detil = Global.log_cfg_data.auto.listPara[i].listFiled[j].description + iTxt.ToString().PadLeft(4, '0') + "( 0x" + iTxt.ToString("X2") + ")";
+                                            str_Field_Detail = Global.log_cfg_data.auto.listPara[i].listField[j].description + iTxt.ToString().PadLeft(4, '0') + "( 0x" + iTxt.ToString("X2") + ")";
                                         }
                                         else
                                         {
-                                            for (k = 0; k < Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem.Count; k++)
+                                            for (k = 0; k < Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem.Count; k++)
                                             {
-                                                if (Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem[k].value == iTxt)
+                                                if (Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem[k].value == iTxt)
                                                 {
-                                                    str_Filed_Detil = Global.log_cfg_data.auto.listPara[i].listFiled[j].description + Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem[k].key + ";";
+                                                    str_Field_Detail = Global.log_cfg_data.auto.listPara[i].listField[j].description + Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem[k].key + ";";
                                                     break;
                                                 }
                                             }
                                         }
                                         iArrIdx += 2;
                                     }
-                                    else if (Global.log_cfg_data.auto.listPara[i].listFiled[j].len == 4)/*4Byte*/
+                                    else if (Global.log_cfg_data.auto.listPara[i].listField[j].len == 4)/*4Byte*/
                                     {
                                         // Four-byte fields are little-endian too: 78 56 34 12 give
                                         // 0x12345678.
                                         uint iTxt = ((uint)p_pkg_info.DataArr[iArrIdx + 0] | (uint)p_pkg_info.DataArr[iArrIdx + 1] << 8 | (uint)p_pkg_info.DataArr[iArrIdx + 2] << 16 | (uint)p_pkg_info.DataArr[iArrIdx + 3] << 24);
 
 
-                                        if (Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem.Count == 0)
+                                        if (Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem.Count == 0)
                                         {
-                                            str_Filed_Detil = Global.log_cfg_data.auto.listPara[i].listFiled[j].description + iTxt.ToString().PadLeft(8, '0') + "( 0x" + iTxt.ToString("X2") + ")";
+                                            str_Field_Detail = Global.log_cfg_data.auto.listPara[i].listField[j].description + iTxt.ToString().PadLeft(8, '0') + "( 0x" + iTxt.ToString("X2") + ")";
                                         }
                                         else
                                         {
-                                            for (k = 0; k < Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem.Count; k++)
+                                            for (k = 0; k < Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem.Count; k++)
                                             {
-                                                if (Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem[k].value == iTxt)
+                                                if (Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem[k].value == iTxt)
                                                 {
-                                                    str_Filed_Detil = Global.log_cfg_data.auto.listPara[i].listFiled[j].description + Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem[k].key + ";";
+                                                    str_Field_Detail = Global.log_cfg_data.auto.listPara[i].listField[j].description + Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem[k].key + ";";
                                                     break;
                                                 }
                                             }
@@ -210,22 +210,22 @@ namespace GUart
                                     }
                                     else
                                     {
-                                        iArrIdx += Global.log_cfg_data.auto.listPara[i].listFiled[j].len;
+                                        iArrIdx += Global.log_cfg_data.auto.listPara[i].listField[j].len;
                                     }
-                                    str_Filed += str_Filed_Detil;
+                                    str_Field += str_Field_Detail;
                                 }
-                                str_Filed += "]";
+                                str_Field += "]";
                             }
                             else
                             {
-                                str_Filed = "[Field Para Error !]";
+                                str_Field = "[Field Para Error !]";
                             }
                         }
                     }
                 }
                 else
                 {
-                    str_Filed = "";
+                    str_Field = "";
                 }
                 /*rawdata*/
                 str_rawdata = "[raw data: ";
@@ -247,12 +247,12 @@ namespace GUart
                 }
                 str_rawdata += "]";
                 /*show glog*/
-                string info = str_Type + str_Info + str_Filed + str_rawdata + "\n";
-                // LogTypeCorlorList is indexed by the raw type, so it needs an entry for every
+                string info = str_Type + str_Info + str_Field + str_rawdata + "\n";
+                // LogTypeColorList is indexed by the raw type, so it needs an entry for every
                 // 6-bit type value (0 to 63).
-                cDisplayInfo chk = new cDisplayInfo(Global.GlogPro.LogTypeCorlorList[p_pkg_info.Type], info);
+                cDisplayInfo chk = new cDisplayInfo(Global.GlogPro.LogTypeColorList[p_pkg_info.Type], info);
                 // Also pushes the entry to the shared display in addition to returning it.
-                Global.GlogPro.UpodataLogInfo(true, chk);
+                Global.GlogPro.UpdateLogInfo(true, chk);
 
                 Console.WriteLine(DateTime.Now.ToString("HH:mm:ss fff") + " Log: " + info);
                 return chk;
@@ -360,7 +360,7 @@ namespace GUart
 
                     // Index 64 is the colour slot for user text, one past the 0 to 63 range of
                     // packet types.
-                    cDisplayInfo info = new cDisplayInfo(Global.GlogPro.LogTypeCorlorList[64], s);
+                    cDisplayInfo info = new cDisplayInfo(Global.GlogPro.LogTypeColorList[64], s);
                     GLogInfo.Add(info);
 
                     Console.WriteLine(DateTime.Now.ToString("HH:mm:ss fff") + " User log: " + s);

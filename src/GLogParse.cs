@@ -63,14 +63,14 @@ namespace GUart
                 //生成字符串数据格式 格式个交叉类似[Type :0x超时关断(0x03)][Info :0x5629(0x5629)][下次首包前等待时间调整(0x5124)=40980][定制章节,在OTA升级成功后,可否擦除定制章(0x26)=38][raw data: cb0703295629245124015126a51f1f5bda]
                 string str_Type = "";
                 string str_Info = "";
-                string str_Filed = "";
+                string str_Field = "";
                 string str_rawdata = "";
 
                 int i = 0;
                 int j = 0;
                 int k = 0;
                 string strTypeTitle = "";/*tab*/
-                string strInfoDesription = "";/*tab*/
+                string strInfoDescription = "";/*tab*/
 
                 /*info*/
                 str_Type = "[Type :0x" + p_pkg_info.Type.ToString("X2") + "]";
@@ -96,7 +96,7 @@ namespace GUart
                             if (p_pkg_info.Info == Global.log_cfg_data.auto.listLogInfo[i].listLogInfoItem[j].value)
                             {
                                 str_Info = "[" + Global.log_cfg_data.auto.listLogInfo[i].listLogInfoItem[j].key + "]";
-                                strInfoDesription = Global.log_cfg_data.auto.listLogInfo[i].listLogInfoItem[j].key;
+                                strInfoDescription = Global.log_cfg_data.auto.listLogInfo[i].listLogInfoItem[j].key;
                                 break;
                             }
                         }
@@ -105,94 +105,94 @@ namespace GUart
                 /*filed*/
                 if (p_pkg_info.DataLen != 0)
                 {
-                    str_Filed = "";
-                    string str_Filed_Detil = "";
+                    str_Field = "";
+                    string str_Field_Detail = "";
                     for (i = 0; i < Global.log_cfg_data.auto.listPara.Count; i++)
                     {
                         // Field bytes start after the 5 header bytes.
                         byte iArrIdx = 5;/*Start*/
-                        if ((strTypeTitle == Global.log_cfg_data.auto.listPara[i].logtype) && (strInfoDesription == Global.log_cfg_data.auto.listPara[i].loginfo))
+                        if ((strTypeTitle == Global.log_cfg_data.auto.listPara[i].logtype) && (strInfoDescription == Global.log_cfg_data.auto.listPara[i].loginfo))
                         {
                             /*check data leg */
                             byte txtLen = 0;
                             // The summed byte widths must equal the packet's data length, or the
                             // layout is rejected. The sum is a byte, so it wraps at 256.
-                            for (k = 0; k < Global.log_cfg_data.auto.listPara[i].listFiled.Count; k++)
+                            for (k = 0; k < Global.log_cfg_data.auto.listPara[i].listField.Count; k++)
                             {
-                                txtLen += Global.log_cfg_data.auto.listPara[i].listFiled[k].len;
+                                txtLen += Global.log_cfg_data.auto.listPara[i].listField[k].len;
                             }
                             if (txtLen == p_pkg_info.DataLen)
                             {
-                                str_Filed = "[";
-                                for (j = 0; j < Global.log_cfg_data.auto.listPara[i].listFiled.Count; j++)
+                                str_Field = "[";
+                                for (j = 0; j < Global.log_cfg_data.auto.listPara[i].listField.Count; j++)
                                 {
-                                    str_Filed_Detil = "";
+                                    str_Field_Detail = "";
                                     // Only widths 1, 2 and 4 are decoded; other widths print
                                     // nothing and are stepped over.
-                                    if (Global.log_cfg_data.auto.listPara[i].listFiled[j].len == 1)/*1Byte*/
+                                    if (Global.log_cfg_data.auto.listPara[i].listField[j].len == 1)/*1Byte*/
                                     {
                                         byte byTxt = (byte)(p_pkg_info.DataArr[iArrIdx]);
-                                        if (Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem.Count == 0)
+                                        if (Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem.Count == 0)
                                         {
-                                            str_Filed_Detil = Global.log_cfg_data.auto.listPara[i].listFiled[j].description + byTxt.ToString() + "( 0x" + byTxt.ToString("X2") + ")";
+                                            str_Field_Detail = Global.log_cfg_data.auto.listPara[i].listField[j].description + byTxt.ToString() + "( 0x" + byTxt.ToString("X2") + ")";
                                         }
                                         else
                                         {
                                             // When named values exist and none match, the field
                                             // prints nothing.
-                                            for (k = 0; k < Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem.Count; k++)
+                                            for (k = 0; k < Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem.Count; k++)
                                             {
-                                                if (Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem[k].value == byTxt)
+                                                if (Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem[k].value == byTxt)
                                                 {
-                                                    str_Filed_Detil = Global.log_cfg_data.auto.listPara[i].listFiled[j].description + Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem[k].key + ";";
+                                                    str_Field_Detail = Global.log_cfg_data.auto.listPara[i].listField[j].description + Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem[k].key + ";";
                                                     break;
                                                 }
                                             }
                                         }
                                         iArrIdx += 1;
                                     }
-                                    else if (Global.log_cfg_data.auto.listPara[i].listFiled[j].len == 2)/*2Byte*/
+                                    else if (Global.log_cfg_data.auto.listPara[i].listField[j].len == 2)/*2Byte*/
                                     {
                                         // Two-byte fields are little-endian: 34 12 gives 0x1234.
                                         int byTxt_h8 = (int)(p_pkg_info.DataArr[iArrIdx + 1]);
                                         int byTxt_l8 = (int)(p_pkg_info.DataArr[iArrIdx + 0]);
                                         ushort iTxt = (ushort)(byTxt_h8 << 8 | byTxt_l8);
 
-                                        if (Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem.Count == 0)
+                                        if (Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem.Count == 0)
                                         {
-                                            str_Filed_Detil = Global.log_cfg_data.auto.listPara[i].listFiled[j].description + iTxt.ToString().PadLeft(4, '0') + "( 0x" + iTxt.ToString("X2") + ")";
+                                            str_Field_Detail = Global.log_cfg_data.auto.listPara[i].listField[j].description + iTxt.ToString().PadLeft(4, '0') + "( 0x" + iTxt.ToString("X2") + ")";
                                         }
                                         else
                                         {
-                                            for (k = 0; k < Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem.Count; k++)
+                                            for (k = 0; k < Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem.Count; k++)
                                             {
-                                                if (Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem[k].value == iTxt)
+                                                if (Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem[k].value == iTxt)
                                                 {
-                                                    str_Filed_Detil = Global.log_cfg_data.auto.listPara[i].listFiled[j].description + Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem[k].key + ";";
+                                                    str_Field_Detail = Global.log_cfg_data.auto.listPara[i].listField[j].description + Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem[k].key + ";";
                                                     break;
                                                 }
                                             }
                                         }
                                         iArrIdx += 2;
                                     }
-                                    else if (Global.log_cfg_data.auto.listPara[i].listFiled[j].len == 4)/*4Byte*/
+                                    else if (Global.log_cfg_data.auto.listPara[i].listField[j].len == 4)/*4Byte*/
                                     {
                                         // Four-byte fields are little-endian too: 78 56 34 12 give
                                         // 0x12345678.
                                         uint iTxt = ((uint)p_pkg_info.DataArr[iArrIdx + 0] | (uint)p_pkg_info.DataArr[iArrIdx + 1] << 8 | (uint)p_pkg_info.DataArr[iArrIdx + 2] << 16 | (uint)p_pkg_info.DataArr[iArrIdx + 3] << 24);
 
 
-                                        if (Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem.Count == 0)
+                                        if (Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem.Count == 0)
                                         {
-                                            str_Filed_Detil = Global.log_cfg_data.auto.listPara[i].listFiled[j].description + iTxt.ToString().PadLeft(8, '0') + "( 0x" + iTxt.ToString("X2") + ")";
+                                            str_Field_Detail = Global.log_cfg_data.auto.listPara[i].listField[j].description + iTxt.ToString().PadLeft(8, '0') + "( 0x" + iTxt.ToString("X2") + ")";
                                         }
                                         else
                                         {
-                                            for (k = 0; k < Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem.Count; k++)
+                                            for (k = 0; k < Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem.Count; k++)
                                             {
-                                                if (Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem[k].value == iTxt)
+                                                if (Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem[k].value == iTxt)
                                                 {
-                                                    str_Filed_Detil = Global.log_cfg_data.auto.listPara[i].listFiled[j].description + Global.log_cfg_data.auto.listPara[i].listFiled[j].listFiledItem[k].key + ";";
+                                                    str_Field_Detail = Global.log_cfg_data.auto.listPara[i].listField[j].description + Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem[k].key + ";";
                                                     break;
                                                 }
                                             }
@@ -201,22 +201,22 @@ namespace GUart
                                     }
                                     else
                                     {
-                                        iArrIdx += Global.log_cfg_data.auto.listPara[i].listFiled[j].len;
+                                        iArrIdx += Global.log_cfg_data.auto.listPara[i].listField[j].len;
                                     }
-                                    str_Filed += str_Filed_Detil;
+                                    str_Field += str_Field_Detail;
                                 }
-                                str_Filed += "]";
+                                str_Field += "]";
                             }
                             else
                             {
-                                str_Filed = "[Field Para Error !]";
+                                str_Field = "[Field Para Error !]";
                             }
                         }
                     }
                 }
                 else
                 {
-                    str_Filed = "";
+                    str_Field = "";
                 }
                 /*rawdata*/
                 str_rawdata = "[raw data: ";
@@ -238,9 +238,9 @@ namespace GUart
                 str_rawdata += "]";
 
                 /*show glog*/
-                string info = str_Type + str_Info + str_Filed + str_rawdata + "\n";
-                // LogTypeCorlorList is indexed by the raw 6-bit type.
-                cDisplayInfo chk = new cDisplayInfo(Global.GlogPro.LogTypeCorlorList[p_pkg_info.Type], info);
+                string info = str_Type + str_Info + str_Field + str_rawdata + "\n";
+                // LogTypeColorList is indexed by the raw 6-bit type.
+                cDisplayInfo chk = new cDisplayInfo(Global.GlogPro.LogTypeColorList[p_pkg_info.Type], info);
                 bool value = false;
                 // GLogTypeSelList is indexed by the packet type, so it needs an entry for each
                 // type that can arrive.
@@ -249,9 +249,9 @@ namespace GUart
                   value = true;
                 }
                 chk.bDis = value;
-                Global.GlogPro.UpodataLogInfo(true, chk);
+                Global.GlogPro.UpdateLogInfo(true, chk);
                 // The log stream gets only the text, without colour.
-                Global.logStream.UpodataLogInfo(false, chk.info);
+                Global.logStream.UpdateLogInfo(false, chk.info);
 
                 Console.WriteLine(DateTime.Now.ToString("HH:mm:ss fff") + " Log: " + info);
             }
@@ -338,7 +338,7 @@ namespace GUart
                         }
                     }
 
-                    cDisplayInfo info = new cDisplayInfo(Global.GlogPro.LogTypeCorlorList[64],s);
+                    cDisplayInfo info = new cDisplayInfo(Global.GlogPro.LogTypeColorList[64],s);
 
                     // The last entry of GLogTypeSelList controls whether user text is shown; with
                     // no entries it is always shown.
@@ -354,8 +354,8 @@ namespace GUart
                     {
                         info.bDis = true;
                     }
-                    Global.GlogPro.UpodataLogInfo(true, info);
-                    Global.logStream.UpodataLogInfo(false, info.info);
+                    Global.GlogPro.UpdateLogInfo(true, info);
+                    Global.logStream.UpdateLogInfo(false, info.info);
 
                     Console.WriteLine(DateTime.Now.ToString("HH:mm:ss fff") + " User log: " + s);
                 }

@@ -99,7 +99,7 @@ namespace GUart
         /// returned and that list cleared. The list just taken as active is the one whose contents
         /// come out.
         /// </summary>
-        public List<string> UpodataLogInfo(bool bWrite, String strinfo)
+        public List<string> UpdateLogInfo(bool bWrite, String strinfo)
         {
             lock (disobj)
             {
@@ -214,7 +214,7 @@ namespace GUart
 
                 // Takes the lines gathered so far and flips buffers. An empty batch returns before
                 // anything is written, but the file has already been created above.
-                List<string> w_buffer = UpodataLogInfo(true, "");
+                List<string> w_buffer = UpdateLogInfo(true, "");
                 if (null == w_buffer)
                     return;
                 if (w_buffer.Count == 0)

@@ -25,7 +25,7 @@ namespace GUart
         public const byte BLE_DFU_PROGRAM_CONFIG = 0x27;
 
         public const byte REV = 1;
-        public const byte BIN_UNKOWN = 0xFF;
+        public const byte BIN_UNKNOWN = 0xFF;
         public const byte BIN_ENCRYPTED = 1;
         public const byte BIN_UNENCRYPTED = 2;
 
@@ -5564,7 +5564,7 @@ namespace GUart
             if (!read_all_efuse(ref arr_efuse))
             {
                 ret = false;
-                Enc = BIN_UNKOWN;
+                Enc = BIN_UNKNOWN;
             }
             else
             {

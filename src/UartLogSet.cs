@@ -89,7 +89,7 @@ namespace GUart
         public string loginfo = "";
 
         [XmlElement("field")]
-        public List<LogFieldSet> listFiled = new List<LogFieldSet>();
+        public List<LogFieldSet> listField = new List<LogFieldSet>();
     }
 
     /// <summary>
@@ -105,6 +105,6 @@ namespace GUart
         public string description = "";
 
         [XmlElement("item")]
-        public List<LogKeyValue> listFiledItem = new List<LogKeyValue>();
+        public List<LogKeyValue> listFieldItem = new List<LogKeyValue>();
     }
 }

@@ -55,7 +55,7 @@ namespace GUart.Tests
             form.cmbPort.Text = TestBoard.RawPort;
             form.btnOpen.PerformClick();
             TestBoard.Peer.DiscardInBuffer();
-            Global.GlogPro.UpodataLogInfo(false, null);
+            Global.GlogPro.UpdateLogInfo(false, null);
         }
 
         public void Dispose()
@@ -83,7 +83,7 @@ namespace GUart.Tests
             List<cDisplayInfo> entries = new List<cDisplayInfo>();
             TestBoard.WaitFor(() =>
             {
-                entries.AddRange(Global.GlogPro.UpodataLogInfo(false, null) ?? new List<cDisplayInfo>());
+                entries.AddRange(Global.GlogPro.UpdateLogInfo(false, null) ?? new List<cDisplayInfo>());
                 return entries.Count >= count;
             });
             return entries;
@@ -137,7 +137,7 @@ namespace GUart.Tests
 
             form.OpenLogFile(path);
             Assert.Equal(string.Concat(live), form.rtbRev.Text.Replace("\r", ""));
-            Assert.Null(Global.GlogPro.UpodataLogInfo(false, null));
+            Assert.Null(Global.GlogPro.UpdateLogInfo(false, null));
         }
 
         [Fact]
