@@ -135,23 +135,15 @@ namespace GUart
 
         public byte[] BinFileRead(string path)
         {
-            // The lock object is new on every call, so the lock never excludes another caller.
             // Callers must serialise access themselves, as SaveDataStream does with dataobj.
-            object locker = new object();
-            lock (locker)
+            if (System.IO.File.Exists(path) == false)
+                return null;
+            using (FileStream fs = new FileStream(path, FileMode.Open))
             {
-                if (System.IO.File.Exists(path) == false)
-                    return null;
-                using (FileStream fs = new FileStream(path, FileMode.Open))
-                {
-                    BinaryReader br = new BinaryReader(fs);
-                    long numBytes = new FileInfo(path).Length;
-                    byte[] _byteArr = new byte[numBytes];
-                    // ReadBytes takes an int count, so numBytes is cast. The array made on the line
-                    // above is replaced by the returned one.
-                    _byteArr = br.ReadBytes((int)numBytes);
-                    return _byteArr;
-                }
+                BinaryReader br = new BinaryReader(fs);
+                long numBytes = new FileInfo(path).Length;
+                // ReadBytes takes an int count, so numBytes is cast.
+                return br.ReadBytes((int)numBytes);
             }
         }
 

@@ -16,8 +16,6 @@ namespace GUart
         /// <param name="error">错误信息</param>
         public static void WriteErrLog(string title, Exception error)
         {
-            // This timestamp is never used below; the file name comes from the date alone.
-            string Path = DateTime.Now.ToString("yyyyMMddhhmmss");
             string directory = Application.StartupPath + @"\DebugLog";
             //判断目录是否存在
             if (!Directory.Exists(directory))

@@ -44,10 +44,7 @@ namespace GUart
         /// </summary>
         public List<cDisplayInfo> UpdateLogInfo(bool update,cDisplayInfo info)
         {
-            object syncObj = _objLock;
-            List<cDisplayInfo> tempLog = new List<cDisplayInfo>();
-
-            lock (syncObj)
+            lock (_objLock)
             {
                 if (update)
                 {
@@ -63,7 +60,7 @@ namespace GUart
             
                         // The copy is taken and the queue emptied under the same lock, so an entry
                         // added by another thread is never lost between the two steps.
-                        tempLog= new List<cDisplayInfo>(GDataInfo);
+                        List<cDisplayInfo> tempLog = new List<cDisplayInfo>(GDataInfo);
                         GDataInfo.Clear();
                         return tempLog;
                    

@@ -28,7 +28,7 @@ namespace GUart
             GLogInfo = new List<cDisplayInfo>();
             LogTypeColorList = new List<Color>(65);
             GLogParaList = new List<GlogPara>();
-            Color itemColor = new Color();
+            Color itemColor;
             if (Global.usersets.seriacfg.bGlogWhiteBack)
                 itemColor = System.Drawing.Color.Black;
             else
@@ -48,10 +48,7 @@ namespace GUart
         /// </summary>
         public List<cDisplayInfo> UpdateLogInfo(bool update, cDisplayInfo info)
         {
-            object syncObj = _objLock;
-            List<cDisplayInfo> tempLog = new List<cDisplayInfo>();
-
-            lock (syncObj)
+            lock (_objLock)
             {
                 if (update)
                 {
@@ -67,7 +64,7 @@ namespace GUart
 
                     // Copying and clearing under one lock means an entry added from another thread
                     // is never lost.
-                    tempLog = new List<cDisplayInfo>(GLogInfo);
+                    List<cDisplayInfo> tempLog = new List<cDisplayInfo>(GLogInfo);
                     GLogInfo.Clear();
                     return tempLog;
                 }

@@ -164,21 +164,14 @@ namespace GUart
 
         public byte[] BinFileRead(string path)
         {
-            // A new lock object on every call never blocks another caller. SaveLogStream's logobj
-            // lock is what serialises callers.
-            object locker = new object();
-            lock (locker)
+            // SaveLogStream's logobj lock is what serialises callers.
+            if (System.IO.File.Exists(path) == false)
+                return null;
+            using (FileStream fs = new FileStream(path, FileMode.Open))
             {
-                if (System.IO.File.Exists(path) == false)
-                    return null;
-                using (FileStream fs = new FileStream(path, FileMode.Open))
-                {
-                    BinaryReader br = new BinaryReader(fs);
-                    long numBytes = new FileInfo(path).Length;
-                    byte[] _byteArr = new byte[numBytes];
-                    _byteArr = br.ReadBytes((int)numBytes);
-                    return _byteArr;
-                }
+                BinaryReader br = new BinaryReader(fs);
+                long numBytes = new FileInfo(path).Length;
+                return br.ReadBytes((int)numBytes);
             }
         }  
 
