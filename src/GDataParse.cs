@@ -145,7 +145,7 @@ namespace GUart
         private void RevTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             StopRevTimerRN();
-            if (Global.TestItem == (long)4)
+            if (Global.TestItem == Const.TEST_RN)
                System.Console.WriteLine("RevTimer_Elapsed" + System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss fff"));
             // Tells FlushPro, on the next receive pass, to send out whatever is still held without
             // a line end.
@@ -226,7 +226,7 @@ namespace GUart
             // but kept in hex mode.
             if (AspenInBuffer[lastOffset] == 0x0a)
             {
-                if (Global.TestItem == (long)4)
+                if (Global.TestItem == Const.TEST_RN)
                     System.Console.WriteLine("*************first is n, delete n   ");
                 if (Global.usersets.seriacfg.bRevHex)
                 {
@@ -277,7 +277,7 @@ namespace GUart
                     for (int i = 0; i < len; i++)
                     {
 
-                        arraySend[i] = (byte)arrayRev[offset+i];
+                        arraySend[i] = arrayRev[offset+i];
                     }
 
             if (Global.usersets.seriacfg.bRevHex)
@@ -320,7 +320,7 @@ namespace GUart
                 bCurFindRN = false;
                 arrayRev = new byte[AspenInRxIdx];
                 for (count = 0; count < AspenInRxIdx; count++)
-                    arrayRev[count] = (byte)AspenInBuffer[count];
+                    arrayRev[count] = AspenInBuffer[count];
 
                 // A leading LF means the previous entry ended with CR, so this entry starts a new
                 // line and gets a timestamp.
@@ -343,14 +343,14 @@ namespace GUart
                     {
                         strDataLog = strData;
                       
-                        if (Global.TestItem == (long)2)
+                        if (Global.TestItem == Const.TEST_TIME_LOG)
                             System.Console.WriteLine("F  Last_NO_RN   " + strDataLog);
                     }
                     else
                     {
                         strDataLog = strStandTime + strData;
 
-                        if (Global.TestItem == (long)2)
+                        if (Global.TestItem == Const.TEST_TIME_LOG)
                             System.Console.WriteLine("F  Last_RN   " + strDataLog);
                     }
                     
@@ -420,7 +420,7 @@ namespace GUart
                             //例子：.......\n\r...........\n\r  上一次FindRn,断开时刻正好出现在\n后面\r前面
                             if (AspenInBuffer[preOffset] == 0x0a)
                             {
-                                if (Global.TestItem == (long)4)
+                                if (Global.TestItem == Const.TEST_RN)
                                     System.Console.WriteLine("*************first is n, make lastFindRN true   ");
                                 bLastFindRN = true;
                             }
@@ -508,7 +508,7 @@ namespace GUart
 
                 arrayRev = new byte[AspenInRxIdx];
                 for (count = 0; count < AspenInRxIdx; count++)
-                    arrayRev[count] = (byte)AspenInBuffer[count];
+                    arrayRev[count] = AspenInBuffer[count];
 
                 // In text mode a leading LF left over from a split CR LF is dropped.
                 if (!Global.usersets.seriacfg.bRevHex && arrayRev[0] == 0x0a)
@@ -569,7 +569,7 @@ namespace GUart
             if(pos==0)
             {
                 iNoDataCnt++;
-                if (iNoDataCnt >= (uint)20)
+                if (iNoDataCnt >= 20)
                 {
                    NewFlushPro();
                    // Flushed bytes did not end a line, so the next entry continues that line

@@ -139,7 +139,7 @@ namespace GUart
                                     // nothing and iArrIdx steps over it.
                                     if (Global.log_cfg_data.auto.listPara[i].listField[j].len == 1)/*1Byte*/
                                     {
-                                        byte byTxt = (byte)(p_pkg_info.DataArr[iArrIdx]);
+                                        byte byTxt = p_pkg_info.DataArr[iArrIdx];
                                         if (Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem.Count == 0)
                                         {
                                             str_Field_Detail = Global.log_cfg_data.auto.listPara[i].listField[j].description + byTxt.ToString() + "( 0x" + byTxt.ToString("X2") + ")";
@@ -163,8 +163,8 @@ namespace GUart
                                     {
                                         // Two-byte fields are little-endian: bytes 0x34 0x12 give
                                         // 0x1234 = 4660.
-                                        int byTxt_h8 = (int)(p_pkg_info.DataArr[iArrIdx + 1]);
-                                        int byTxt_l8 = (int)(p_pkg_info.DataArr[iArrIdx + 0]);
+                                        int byTxt_h8 = p_pkg_info.DataArr[iArrIdx + 1];
+                                        int byTxt_l8 = p_pkg_info.DataArr[iArrIdx + 0];
                                         ushort iTxt = (ushort)(byTxt_h8 << 8 | byTxt_l8);
 
                                         if (Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem.Count == 0)
@@ -280,9 +280,9 @@ namespace GUart
             if (AspenInBuffer != null)
             {
                 // Pre-scan only to see whether any C7 D8 or C7 D9 header exists.
-                for (i = 0; i <= (AspenInBuffer.Length - 5); i++)
+                for (i = 0; i <= (AspenInBuffer.Length - Const.GLOG_REVPKG_MINLEN); i++)
                 {
-                    if ((AspenInBuffer[i] == 0xC7) && ((AspenInBuffer[i + 1] == 0xD8) || (AspenInBuffer[i + 1] == 0xD9)))
+                    if ((AspenInBuffer[i] == Const.GLOG_HEADER_FIRST) && ((AspenInBuffer[i + 1] == Const.GLOG_HEADER_SECOND) || (AspenInBuffer[i + 1] == 0xD9)))
                     {
                         c_header_num++;
                         break;
@@ -303,7 +303,7 @@ namespace GUart
                 // Finds the first header; if none is found, i ends at AspenInRxIdx - 1.
                 for (i = 0; i < (AspenInRxIdx - 1); i++)
                 {
-                    if ((AspenInBuffer[i] == 0xC7) && ((AspenInBuffer[i + 1] == 0xD8) || (AspenInBuffer[i + 1] == 0xD9)))
+                    if ((AspenInBuffer[i] == Const.GLOG_HEADER_FIRST) && ((AspenInBuffer[i + 1] == Const.GLOG_HEADER_SECOND) || (AspenInBuffer[i + 1] == 0xD9)))
                     {
                         break;
                     }
@@ -316,7 +316,7 @@ namespace GUart
                     // header byte; otherwise everything is taken as text.
                     if (i == (AspenInRxIdx - 1))/*x....c7*/
                     {
-                        if (AspenInBuffer[AspenInRxIdx - 1] == 0xC7)
+                        if (AspenInBuffer[AspenInRxIdx - 1] == Const.GLOG_HEADER_FIRST)
                         {
                             arr = new byte[AspenInRxIdx - 1];
                         }
@@ -369,23 +369,23 @@ namespace GUart
                 {
                     // A header with fewer than 5 bytes after it cannot be checked yet, so parsing
                     // stops.
-                    if ((AspenInRxIdx - i) < 5)
+                    if ((AspenInRxIdx - i) < Const.GLOG_REVPKG_MINLEN)
                     {
                         break;
                     }
-                    ushort frameHeader = (ushort)(((ushort)AspenInBuffer[i + 0] << 8) | (ushort)AspenInBuffer[i + 1]);
+                    ushort frameHeader = (ushort)((AspenInBuffer[i + 0] << 8) | AspenInBuffer[i + 1]);
                     // The two bytes after the header pack a 6-bit type (top bits) and a 10-bit
                     // info (low bits). Example: 0x0C29 gives type 3, info 0x029.
-                    int fTypeInfoLen = ((int)AspenInBuffer[i + 2] << 8) | (int)AspenInBuffer[i + 3];
-                    byte dataType = (byte)(fTypeInfoLen >> 10);
-                    ushort dataInfo = (ushort)(fTypeInfoLen & 0x03FF);
+                    int typeInfo = (AspenInBuffer[i + 2] << 8) | AspenInBuffer[i + 3];
+                    byte dataType = (byte)(typeInfo >> 10);
+                    ushort dataInfo = (ushort)(typeInfo & 0x03FF);
                     byte dataCheckSum = 0;
                     int dataLen = 0;
                     int fullLen = 0;
                     byte checkSum = 0;
                     // C7D9 frames have a length byte at offset 4 and a checksum after the data;
                     // C7D8 frames are 5 bytes and their checksum is byte 4.
-                    if (frameHeader == 0xC7D9)
+                    if (frameHeader == Const.GLOG_HEADER_DATA)
                     {
                         dataLen = AspenInBuffer[i + 4];
                         // A frame cut off at the end of the buffer ends parsing; the rest is left
@@ -445,7 +445,7 @@ namespace GUart
                         chk = GetDisInfo(Global.glog_packinfo);
                         if (chk != null)
                             GLogInfo.Add(chk);
-                        if (frameHeader == 0xC7D9)
+                        if (frameHeader == Const.GLOG_HEADER_DATA)
                         {
                             // Steps past the length byte, the data and the checksum.
                             i += (5 + dataLen + 1);

@@ -131,7 +131,7 @@ namespace GUart
                                     // nothing and are stepped over.
                                     if (Global.log_cfg_data.auto.listPara[i].listField[j].len == 1)/*1Byte*/
                                     {
-                                        byte byTxt = (byte)(p_pkg_info.DataArr[iArrIdx]);
+                                        byte byTxt = p_pkg_info.DataArr[iArrIdx];
                                         if (Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem.Count == 0)
                                         {
                                             str_Field_Detail = Global.log_cfg_data.auto.listPara[i].listField[j].description + byTxt.ToString() + "( 0x" + byTxt.ToString("X2") + ")";
@@ -154,8 +154,8 @@ namespace GUart
                                     else if (Global.log_cfg_data.auto.listPara[i].listField[j].len == 2)/*2Byte*/
                                     {
                                         // Two-byte fields are little-endian: 34 12 gives 0x1234.
-                                        int byTxt_h8 = (int)(p_pkg_info.DataArr[iArrIdx + 1]);
-                                        int byTxt_l8 = (int)(p_pkg_info.DataArr[iArrIdx + 0]);
+                                        int byTxt_h8 = p_pkg_info.DataArr[iArrIdx + 1];
+                                        int byTxt_l8 = p_pkg_info.DataArr[iArrIdx + 0];
                                         ushort iTxt = (ushort)(byTxt_h8 << 8 | byTxt_l8);
 
                                         if (Global.log_cfg_data.auto.listPara[i].listField[j].listFieldItem.Count == 0)
@@ -281,12 +281,12 @@ namespace GUart
             byte error_check = 0;
             string lo_str = "";
             AspenInRxIdx += Global.serialproc.GetDataFromSerial(AspenInBuffer,AspenInRxIdx);
-            while (AspenInRxIdx >= 5)
+            while (AspenInRxIdx >= Const.GLOG_REVPKG_MINLEN)
             {
                 // Finds the first header; if none is found, i ends at AspenInRxIdx - 1.
                 for (i = 0; i < (AspenInRxIdx - 1); i++)
                 {
-                    if ((AspenInBuffer[i] == 0xC7) && ((AspenInBuffer[i + 1] == 0xD8) || (AspenInBuffer[i + 1] == 0xD9)))
+                    if ((AspenInBuffer[i] == Const.GLOG_HEADER_FIRST) && ((AspenInBuffer[i + 1] == Const.GLOG_HEADER_SECOND) || (AspenInBuffer[i + 1] == 0xD9)))
                     {
                         break;
                     }
@@ -299,7 +299,7 @@ namespace GUart
                     // header byte.
                     if (i == (AspenInRxIdx - 1))
                     {
-                        if (AspenInBuffer[AspenInRxIdx - 1] == 0xC7)
+                        if (AspenInBuffer[AspenInRxIdx - 1] == Const.GLOG_HEADER_FIRST)
                         {
                             arr = new byte[AspenInRxIdx - 1];
                         }
@@ -362,21 +362,21 @@ namespace GUart
                 else
                 {
                     // Too few bytes to check a header; waits for more data.
-                    if ((AspenInRxIdx - i) < 5)
+                    if ((AspenInRxIdx - i) < Const.GLOG_REVPKG_MINLEN)
                     {
                         break;
                     }
-                    ushort frameHeader = (ushort)(((ushort)AspenInBuffer[i + 0] << 8) | (ushort)AspenInBuffer[i + 1]);
+                    ushort frameHeader = (ushort)((AspenInBuffer[i + 0] << 8) | AspenInBuffer[i + 1]);
                     // Six-bit type in the top bits, ten-bit info in the low bits: 0x0C29 gives
                     // type 3, info 0x029.
-                    int fTypeInfoLen = ((int)AspenInBuffer[i + 2] << 8) | (int)AspenInBuffer[i + 3];
-                    byte dataType = (byte)(fTypeInfoLen >> 10);
-                    ushort dataInfo = (ushort)(fTypeInfoLen & 0x03FF);
+                    int typeInfo = (AspenInBuffer[i + 2] << 8) | AspenInBuffer[i + 3];
+                    byte dataType = (byte)(typeInfo >> 10);
+                    ushort dataInfo = (ushort)(typeInfo & 0x03FF);
                     byte dataCheckSum = 0;
                     int dataLen = 0;
                     int fullLen = 0;
                     byte checkSum = 0;
-                    if (frameHeader == 0xC7D9)
+                    if (frameHeader == Const.GLOG_HEADER_DATA)
                     {
                         /*ble*/
                         dataLen = AspenInBuffer[i + 4];
@@ -436,7 +436,7 @@ namespace GUart
                         }
                         Global.glog_packinfo.msg = lo_str;
                         glog_dispatch_package(Global.glog_packinfo);
-                        if (frameHeader == 0xC7D9)
+                        if (frameHeader == Const.GLOG_HEADER_DATA)
                         {
                             i += (5 + dataLen + 1);/*add Len-res*/
                         }
