@@ -259,8 +259,8 @@ namespace GUart
             bInited = false;
             UartEvent = new UartEventNotifier();
             UartSendEvent = new UartEventNotifier();
-            revMode = 1;
-            sendMode = 1;//HEX
+            revMode = Const.REV_HEX;
+            sendMode = Const.SEND_HEX;//HEX
             bSaveDataStream = false;
             SeriaStreamPath = Application.StartupPath + "\\Dbg\\";
 
@@ -301,8 +301,7 @@ namespace GUart
             }
             else
             {
-                string[] stArr = SerialPort.GetPortNames();
-                foreach (string s in stArr)
+                foreach (string s in SerialPort.GetPortNames())
                 {
                     SerialPortMain.PortName = s;
                     break;
@@ -376,8 +375,7 @@ namespace GUart
             }
             else
             {
-                string[] stArr = SerialPort.GetPortNames();
-                foreach (string s in stArr)
+                foreach (string s in SerialPort.GetPortNames())
                 {
                     SerialPortMain.PortName = s;
                     break;
@@ -565,7 +563,7 @@ namespace GUart
         /// </summary>
         public void StartDataTask()
         {
-            Task TaskA = Task.Factory.StartNew(() =>
+            Task.Factory.StartNew(() =>
             {
                 while (SerialPortMain.IsOpen)
                 {
@@ -774,7 +772,7 @@ namespace GUart
                 if (SerialPortMain.IsOpen)
                 {
                     string strSend = "";
-                    if (sendMode == 1)//hex
+                    if (sendMode == Const.SEND_HEX)//hex
                     {
                         for (int i = 0; i < len; i++)
                         {
@@ -795,7 +793,7 @@ namespace GUart
                     UartSendEvent.EventType = 0;
                     UartSendEvent.Str = strSend;
                     Global.eventAggregator.Publish(UartSendEvent);
-                    SaveSeriaStream(strSend, 0);
+                    SaveSeriaStream(strSend, Const.SEND);
 
                     len = (len > pData.Length) ? pData.Length : len;
                     if (SerialPortMain.IsOpen)
@@ -866,7 +864,7 @@ namespace GUart
                     UartSendEvent.EventType = 0;
                     UartSendEvent.Str = strSend;
                     Global.eventAggregator.Publish(UartSendEvent);
-                    SaveSeriaStream(strSend, 0);
+                    SaveSeriaStream(strSend, Const.SEND);
                     if (SerialPortMain.IsOpen)
                     {
                         SerialPortMain.Write(pData, 0, pData.Length);
@@ -995,13 +993,13 @@ namespace GUart
             pCk[0] = 0;
             pCk[1] = 0;
 
-            int checksum_len = 0;
+            int checksum = 0;
             for (int i = 0; i < len; i++)
             {
-                checksum_len += pData[offset + i];
+                checksum += pData[offset + i];
             }
-            pCk[0] = (byte)(checksum_len & 0xFF);
-            pCk[1] = (byte)((checksum_len >> 8) & 0xFF);
+            pCk[0] = (byte)(checksum & 0xFF);
+            pCk[1] = (byte)((checksum >> 8) & 0xFF);
         }
 
         private void UpdateRes(DfuPackage dfuEventNotify)
@@ -1011,67 +1009,67 @@ namespace GUart
 
             switch (dfuEventNotify.FrameType)
             {
-                case 0x01:
+                case Const.BLE_DFU_GET_INFO:
                     GetInfoResCallback();
                     break;
-                case 0x02:
+                case Const.BLE_DFU_RESET:
                     ResetResCallback();
                     break;
-                case 0x11:
+                case Const.BLE_DFU_RAM_WRITE:
                     WramResCallback();
                     break;
-                case 0x12:
+                case Const.BLE_DFU_RAM_READ:
                     RramResCallback();
                     break;
-                case 0x21:
+                case Const.BLE_DFU_FLASH_DUMP:
                     DflashResCallback();
                     break;
-                case 0x22:
+                case Const.BLE_DFU_FLASH_ERASE:
                     EflashResCallback();
                     break;
-                case 0x23:
+                case Const.BLE_DFU_PROGRAM_START:
                     PstartResCallback();
                     break;
-                case 0x24:
+                case Const.BLE_DFU_PROGRAM_FLASH:
                     PflashResCallback();
                     break;
-                case 0x25:
+                case Const.BLE_DFU_PROGRAM_END:
                     PendResCallback();
                     break;
-                case 0x26:
+                case Const.BLE_DFU_FLASH_UPDATE:
                     UflashResCallback();
                     break;
 
                 case BLE_DFU_PROGRAM_CONFIG:
                     SysCfgResCallback();
                     break;
-                case 0x28:
+                case Const.BLE_DFU_PROGRAM_NVDS:
                     PnvdsResCallback();
                     break;
-                case 0x29:
+                case Const.BLE_DFU_PROGRAM_EFUSE:
                     PefuseResCallback();
                     DebugInfo(DateTime.Now.ToString("HH:mm:ss fff") + " AckStation = BLE_DFU_PROGRAM_EFUSE_ACK_SUCC");
                     break;
-                case 0x2A:
+                case Const.BLE_DFU_FLASH_CFG:
                     CflashResCallback();
                     break;
-                case 0x2B:
+                case Const.BLE_DFU_FLASH_ID:
                     FlashIdResCallback();
                     break;
-                case 0x2C:
+                case Const.BLE_DFU_REG_RW:
                     RwRegResCallback();
                     break;
-                case 0x2D:
+                case Const.BLE_DFU_FLASH_COPY:
                     CopyFlashResCallback();
                     break;
-                case 0x2E:
+                case Const.BLE_DFU_DEV_RESUME:
                     ResumeResCallback();
                     DebugInfo(DateTime.Now.ToString("HH:mm:ss fff") + " AckStation = BLE_DFU_DEV_RESUME_ACK_SUCC");
                     break;
-                case 0x2F:
+                case Const.BLE_DFU_JUMP:
                     JumpResCallback();
                     break;
-                case 0x31:
+                case Const.BLE_DFU_PROGRAM_OTP:
                     PotpResCallback();
                     break;
                 case 0x3333:
@@ -1079,16 +1077,16 @@ namespace GUart
                 case 0x4444:
                     DutStartResCallback();
                     break;
-                case 0x201:
+                case Const.PLT_RSSI:
                     RssiResCallback();
                     break;
-                case 0x202:
+                case Const.PLT_CRYS_CALI:
                     XoResCallback();
                     break;
-                case 0x203:
+                case Const.PLT_RESET_DUT:
                     GuResetDutResCallback();
                     break;
-                case 0x204:
+                case Const.PLT_SRAM_TEST:
                     SramResCallback();
                     break;
 
@@ -1101,7 +1099,7 @@ namespace GUart
             const int REV_PKG_INTEGRITY = 1;
             const int REV_PKG_OK = 2;
             const int REV_PKG_BAD = 3;
-            int offset = 0, schedule = 0;
+            int offset = 0, pkgState = 0;
             string str;
             AspenInRxIdx += GetDataFromSerial(AspenInBuffer, AspenInRxIdx);
             while (AspenInRxIdx >= DFU_REVPKG_MINLEN)
@@ -1109,7 +1107,7 @@ namespace GUart
                 offset = 0;
                 for (; offset < (AspenInRxIdx - 1); ++offset)
                 {
-                    if ((AspenInBuffer[offset] == 'D' && AspenInBuffer[offset + 1] == 'G'))
+                    if ((AspenInBuffer[offset] == BLE_DFU_D && AspenInBuffer[offset + 1] == BLE_DFU_G))
                     {
                         break;
                     }
@@ -1120,7 +1118,7 @@ namespace GUart
                     int frameLen = AspenInBuffer[offset + 4] | (AspenInBuffer[offset + 5] << 8);
                     if (frameLen > 1500)
                         frameLen = 1;
-                    if (frametype == 0)//ISP应答
+                    if (frametype == BLE_DFU_ISP_CHECK)//ISP应答
                     {
                         frameLen++;
                         DebugInfo(DateTime.Now.ToString("HH:mm:ss fff") + " AckStation = BLE_DFU_ISP_CHECK_ACK_SUCC");
@@ -1129,7 +1127,7 @@ namespace GUart
                     }
                     if ((0 == AspenInRxIdx) || ((offset + frameLen + DFU_REVPKG_MINLEN) > AspenInRxIdx))
                     {
-                        schedule = REV_PKG_INTEGRITY;
+                        pkgState = REV_PKG_INTEGRITY;
                     }
                     else
                     {
@@ -1140,20 +1138,17 @@ namespace GUart
                         CalcCheckSum(AspenInBuffer, offset + 2, (frameLen + DFU_REVPKG_MINLEN - 4), ck);
                         if ((ck[0] == ckl) && (ck[1] == ckh))
                         {
-                            schedule = REV_PKG_OK;
+                            pkgState = REV_PKG_OK;
                             DfuPackage dfuEventNotify = new DfuPackage();
                             dfuEventNotify.FrameType = frametype;
                             dfuEventNotify.FrameLen = frameLen;
-                            byte[] RevByteArray = new byte[frameLen + DFU_REVPKG_MINLEN];
-                            if (frametype == 39)
-                                dfuEventNotify.FrameType = frametype;
                             dfuEventNotify.CheckSumH = ckh;
                             dfuEventNotify.CheckSumL = ckl;
                             for (int i = 0; i < frameLen; i++)
                                 dfuEventNotify.payloadbuf[i] = AspenInBuffer[offset + DFU_REVPKG_MINLEN - 2 + i];
 
                             str = "";
-                            for (int i = 0; i < RevByteArray.Length; i++)
+                            for (int i = 0; i < frameLen + DFU_REVPKG_MINLEN; i++)
                             {
                                 str += AspenInBuffer[offset + i].ToString("X2");
                                 str += " ";
@@ -1178,7 +1173,7 @@ namespace GUart
                         else
                         {
                             //bad package
-                            schedule = REV_PKG_BAD;
+                            pkgState = REV_PKG_BAD;
                             offset += 2;
                         }
                     }
@@ -1186,9 +1181,9 @@ namespace GUart
 
                 BufMove(AspenInBuffer, offset, AspenInRxIdx - offset);
                 AspenInRxIdx -= offset;
-                if (schedule == REV_PKG_INTEGRITY)
+                if (pkgState == REV_PKG_INTEGRITY)
                     break;
-                if (schedule != REV_PKG_OK)
+                if (pkgState != REV_PKG_OK)
                 {
                     Global.totalserialerrorcnt += offset;
                 }
@@ -1201,7 +1196,7 @@ namespace GUart
             const int REV_PKG_INTEGRITY = 1;
             const int REV_PKG_OK = 2;
             const int REV_PKG_BAD = 3;
-            int offset = 0, schedule = 0;
+            int offset = 0, pkgState = 0;
             string str;
             AspenInRxIdx += GetDataFromSerial(AspenInBuffer, AspenInRxIdx);
             while (AspenInRxIdx >= DFU_REVPKG_MINLEN)
@@ -1209,7 +1204,7 @@ namespace GUart
                 offset = 0;
                 for (; offset < (AspenInRxIdx - 1); ++offset)
                 {
-                    if ((AspenInBuffer[offset] == 'D' && AspenInBuffer[offset + 1] == 'G'))
+                    if ((AspenInBuffer[offset] == BLE_DFU_D && AspenInBuffer[offset + 1] == BLE_DFU_G))
                     {
                         break;
                     }
@@ -1220,11 +1215,11 @@ namespace GUart
                     int frameLen = AspenInBuffer[offset + 4] | (AspenInBuffer[offset + 5] << 8);
                     if (frameLen > 1500)
                         frameLen = 1;
-                    if (frametype == 0)//ISP应答
+                    if (frametype == BLE_DFU_ISP_CHECK)//ISP应答
                         frameLen++;
                     if ((0 == AspenInRxIdx) || ((offset + frameLen + DFU_REVPKG_MINLEN) > AspenInRxIdx))
                     {
-                        schedule = REV_PKG_INTEGRITY;
+                        pkgState = REV_PKG_INTEGRITY;
                     }
                     else
                     {
@@ -1235,20 +1230,17 @@ namespace GUart
                         CalcCheckSum(AspenInBuffer, offset + 2, (frameLen + DFU_REVPKG_MINLEN - 4), ck);
                         if ((ck[0] == ckl) && (ck[1] == ckh))
                         {
-                            schedule = REV_PKG_OK;
+                            pkgState = REV_PKG_OK;
                             DfuPackage dfuEventNotify = new DfuPackage();
                             dfuEventNotify.FrameType = frametype;
                             dfuEventNotify.FrameLen = frameLen;
-                            byte[] RevByteArray = new byte[frameLen + DFU_REVPKG_MINLEN];
-                            if (frametype == 39)
-                                dfuEventNotify.FrameType = frametype;
                             dfuEventNotify.CheckSumH = ckh;
                             dfuEventNotify.CheckSumL = ckl;
                             for (int i = 0; i < frameLen; i++)
                                 dfuEventNotify.payloadbuf[i] = AspenInBuffer[offset + DFU_REVPKG_MINLEN - 2 + i];
 
                             str = "";
-                            for (int i = 0; i < RevByteArray.Length; i++)
+                            for (int i = 0; i < frameLen + DFU_REVPKG_MINLEN; i++)
                             {
                                 str += AspenInBuffer[offset + i].ToString("X2");
                                 str += " ";
@@ -1277,16 +1269,16 @@ namespace GUart
                         else
                         {
                             //bad package
-                            schedule = REV_PKG_BAD;
+                            pkgState = REV_PKG_BAD;
                             offset += 2;
                         }
                     }
                 }
                 BufMove(AspenInBuffer, offset, AspenInRxIdx - offset);
                 AspenInRxIdx -= offset;
-                if (schedule == REV_PKG_INTEGRITY)
+                if (pkgState == REV_PKG_INTEGRITY)
                     break;
-                if (schedule != REV_PKG_OK)
+                if (pkgState != REV_PKG_OK)
                 {
                     Global.totalserialerrorcnt += offset;
                 }
@@ -1302,7 +1294,7 @@ namespace GUart
                 string path = Application.StartupPath + "\\DebugLog";
                 if (!Directory.Exists(path))
                     Directory.CreateDirectory(path);
-                if (type == 1)
+                if (type == Const.REV)
                     SeriaStreamPath = String.Format("{0}\\{1}_{2}_Rev.log", path, SerialPortMain.PortName, DateTime.Now.ToString("yyyy_MM_dd"));
                 else
                     SeriaStreamPath = String.Format("{0}\\{1}_{2}_Send.log", path, SerialPortMain.PortName, DateTime.Now.ToString("yyyy_MM_dd"));
@@ -1313,7 +1305,7 @@ namespace GUart
                 }
                 StringBuilder content = new StringBuilder();
 
-                if (type == 1)
+                if (type == Const.REV)
                     content.Append(strCurData);
                 else
                     content.Append(System.DateTime.Now.ToString() + ":  " + strCurData + "\r\n");
@@ -1622,7 +1614,7 @@ namespace GUart
         {
             lock (_IspCheckLock)
             {
-                Task TaskA = Task.Factory.StartNew(() =>
+                Task.Factory.StartNew(() =>
                 {
                     while (true)
                     {
@@ -2089,17 +2081,16 @@ namespace GUart
                 }
             }
         }
-        public string ParseRamInfo(byte[] aryGetInfo, ref byte[] arrRet)
+        public string ParseRamInfo(byte[] arrPayload, ref byte[] arrRet)
         {
-            uint start_addr = (uint)((aryGetInfo[1]) | (aryGetInfo[2] << 8) | (aryGetInfo[3] << 16) | (aryGetInfo[4] << 24));
-            ushort len = (ushort)(aryGetInfo[5] | (aryGetInfo[6] << 8));
+            uint start_addr = (uint)((arrPayload[1]) | (arrPayload[2] << 8) | (arrPayload[3] << 16) | (arrPayload[4] << 24));
+            ushort len = (ushort)(arrPayload[5] | (arrPayload[6] << 8));
             arrRet = new byte[len];
             for (int i = 0; i < len; i++)
-                arrRet[i] = aryGetInfo[7 + i];
+                arrRet[i] = arrPayload[7 + i];
 
             string str, val;
             str = "******************************RamInfo****************************** \r\n";
-            val = "";
             val = "start addr:     " + start_addr.ToString("X2").PadLeft(8, '0') + "\r\n";
             str += val;
             val = "len(D):         " + len.ToString() + "\r\n";
@@ -2206,7 +2197,7 @@ namespace GUart
                 for (int k = 0; k < len; k++)
                 {
                     strAddr = addr.ToString("X2");
-                    if (!DumpFlashUint(strAddr, flashType,ref frameData))
+                    if (!DumpFlashUnit(strAddr, flashType,ref frameData))
                         return false;
                     for (int j = 0; j < 1024; j++)
                         flashData[k * 1024 + j] = frameData[j];
@@ -2214,8 +2205,7 @@ namespace GUart
                     Thread.Sleep(10);
 
                 }
-                string FileDir = Application.StartupPath + "\\DumpFile";
-                FilePro.SaveDumpFile(flashData, FileDir, strfilename);
+                FilePro.SaveDumpFile(flashData, Application.StartupPath + "\\DumpFile", strfilename);
                 return true;
 
 
@@ -2242,7 +2232,7 @@ namespace GUart
                 for (i = 0; i < (len / 1024); i++)
                 {
                     strAddr = addr.ToString("X2");
-                    if (!DumpFlashUint(strAddr, flashType, ref frameData))
+                    if (!DumpFlashUnit(strAddr, flashType, ref frameData))
                     {
                         retInfo.strErrInfo = "Save bin fail ! \r\n";
                         return false;
@@ -2255,7 +2245,7 @@ namespace GUart
                 if ((len % 1024) != 0)
                 {
                     strAddr = addr.ToString("X2");
-                    if (!DumpFlashUint(strAddr, flashType, ref frameData))
+                    if (!DumpFlashUnit(strAddr, flashType, ref frameData))
                     {
                         retInfo.strErrInfo = "Save bin fail ! \r\n";
                         return false;
@@ -2267,8 +2257,7 @@ namespace GUart
                 retInfo.strRet = "";
                 retInfo.strErrInfo = "Save bin succ , and data was saved in DumpFile folder \r\n";
 
-                string FileDir = Application.StartupPath + "\\DumpFile";
-                FilePro.SaveDumpFile(flashData, FileDir, strfilename);
+                FilePro.SaveDumpFile(flashData, Application.StartupPath + "\\DumpFile", strfilename);
                 return true;
 
 
@@ -2295,7 +2284,7 @@ namespace GUart
                 for (int k = 0; k < len; k++)
                 {
                     strAddr = addr.ToString("X2");
-                    if (!DumpFlashUint(strAddr, flashType, ref frameData))
+                    if (!DumpFlashUnit(strAddr, flashType, ref frameData))
                     {
                         retInfo.strErrInfo = "Dump flash fail ! \r\n";
                         return false;
@@ -2309,8 +2298,7 @@ namespace GUart
                 retInfo.strRet = "";
                 retInfo.strErrInfo = "Dump flash succ , and data was saved in DumpFile folder \r\n";
 
-                string FileDir = Application.StartupPath + "\\DumpFile";
-                FilePro.SaveDumpFile(flashData, FileDir, strfilename);
+                FilePro.SaveDumpFile(flashData, Application.StartupPath + "\\DumpFile", strfilename);
                 return true;
 
 
@@ -2334,7 +2322,7 @@ namespace GUart
                 for (int k = 0; k < len; k++)
                 {
                     strAddr = addr.ToString("X2");
-                    if (!DumpFlashUint(strAddr, flashType, ref flashData))
+                    if (!DumpFlashUnit(strAddr, flashType, ref flashData))
                     {
                         retInfo.strErrInfo = "Dump flash fail ! \r\n";
                         return false;
@@ -2356,7 +2344,7 @@ namespace GUart
         /// </summary>
         /// <param name="strAddr"></param>
         /// <returns></returns>
-        public bool DumpFlashUint(string strAddr, byte flashType, ref byte[] arrFlashData)
+        public bool DumpFlashUnit(string strAddr, byte flashType, ref byte[] arrFlashData)
         {
             arrSync = new DfuEventNotifier();
             resetEventDflash.Reset();
@@ -2643,8 +2631,7 @@ namespace GUart
                 return false;
             else
             {
-                byte[] sendByte = null;
-                sendByte = Global.dfu.ProgramFlashFrameBuild(binArray, loadAddr, offset, len);
+                byte[] sendByte = Global.dfu.ProgramFlashFrameBuild(binArray, loadAddr, offset, len);
                 SendPureData(sendByte, 0, sendByte.Length);
 
                 bPflash = true;
@@ -2672,8 +2659,7 @@ namespace GUart
                 return false;
             else
             {
-                byte[] sendByte = null;
-                sendByte = Global.dfu.ProgramDataFrameBuild(binArray, offset, len, bExFlash, flashAddr);
+                byte[] sendByte = Global.dfu.ProgramDataFrameBuild(binArray, offset, len, bExFlash, flashAddr);
                 SendPureData(sendByte, 0, sendByte.Length);
                 bPflash = true;
                 timPflash.Start();
@@ -2735,8 +2721,7 @@ namespace GUart
                 return false;
             else
             {
-                byte[] sendByte = null;
-                sendByte = Global.dfu.ProgramEndFrameBuild(firmWareArr, end_para);
+                byte[] sendByte = Global.dfu.ProgramEndFrameBuild(firmWareArr, end_para);
                 SendPureData(sendByte, 0, sendByte.Length);
                 bPend = true;
                 timPend.Start();
@@ -2900,7 +2885,7 @@ namespace GUart
 
             try
             {
-                timSysCfgTimerCallback();
+                SysCfgTimerCallback();
             }
             catch (System.Exception ex)
             {
@@ -2921,7 +2906,7 @@ namespace GUart
         /// <summary>
         /// 读取配置区域内容响应超时事件，在响应超时时候被触发
         /// </summary>
-        private void timSysCfgTimerCallback()
+        private void SysCfgTimerCallback()
         {
             bSysCfg = false;
             resetEventSysCfg.Set();
@@ -3265,7 +3250,7 @@ namespace GUart
                             if (arrSync.payloadbuf.Length == 408)
                                 sysConfig = new SysConfig(arrSync.payloadbuf, 8, Global.dfu.chipInfo.chipType);
                             else if(arrSync.payloadbuf.Length == 648)
-                                sysConfig = new SysConfig(arrSync.payloadbuf, 8,(byte)2);
+                                sysConfig = new SysConfig(arrSync.payloadbuf, 8, 2);
                             else
                                 return false;
                             Global.dfu.sysConfig = sysConfig;
@@ -3323,8 +3308,7 @@ namespace GUart
                 return false;
             else
             {
-                byte[] sendByte = null;
-                sendByte = Global.dfu.NVDSSetFrameBuild(strAddr, strSize);
+                byte[] sendByte = Global.dfu.NVDSSetFrameBuild(strAddr, strSize);
                 if (sendByte == null)
                     return false;
                 else
@@ -3349,8 +3333,7 @@ namespace GUart
                 return false;
             else
             {
-                byte[] sendByte = null;
-                sendByte = Global.dfu.NVDSSetFrameBuild(strAddr, strSize);
+                byte[] sendByte = Global.dfu.NVDSSetFrameBuild(strAddr, strSize);
                 retInfo.strErrInfo = "FrameBuild fail ! \r\n";
                 if (sendByte == null)
                     return false;
@@ -3384,8 +3367,7 @@ namespace GUart
                 return false;
             else
             {
-                byte[] sendByte = null;
-                sendByte = Global.dfu.NVDSWriteFrameBuild(strTagID, strLen, strData);
+                byte[] sendByte = Global.dfu.NVDSWriteFrameBuild(strTagID, strLen, strData);
                 if (sendByte == null)
                     return false;
                 else
@@ -3412,8 +3394,7 @@ namespace GUart
                 return false;
             else
             {
-                byte[] sendByte = null;
-                sendByte = Global.dfu.NVDSWriteFrameBuild(strTagID, strLen, strData);
+                byte[] sendByte = Global.dfu.NVDSWriteFrameBuild(strTagID, strLen, strData);
                 retInfo.strErrInfo = "FrameBuild fail ! \r\n";
                 if (sendByte == null)
                     return false;
@@ -3448,8 +3429,7 @@ namespace GUart
                 return false;
             else
             {
-                byte[] sendByte = null;
-                sendByte = Global.dfu.NVDSDelFrameBuild(strTagID);
+                byte[] sendByte = Global.dfu.NVDSDelFrameBuild(strTagID);
                 retInfo.strErrInfo = "FrameBuild fail ! \r\n";
                 if (sendByte == null)
                     return false;
@@ -3483,8 +3463,7 @@ namespace GUart
                 return false;
             else
             {
-                byte[] sendByte = null;
-                sendByte = Global.dfu.NVDSDelFrameBuild(strTagID);
+                byte[] sendByte = Global.dfu.NVDSDelFrameBuild(strTagID);
                 if (sendByte == null)
                     return false;
                 else
@@ -3511,8 +3490,7 @@ namespace GUart
                 return false;
             else
             {
-                byte[] sendByte = null;
-                sendByte = Global.dfu.NVDSReadFrameBuild(strID);
+                byte[] sendByte = Global.dfu.NVDSReadFrameBuild(strID);
                 retInfo.strErrInfo = "FrameBuild fail ! \r\n";
                 if (sendByte == null)
                     return false;
@@ -3600,8 +3578,7 @@ namespace GUart
                 return false;
             else
             {
-                byte[] sendByte = null;
-                sendByte = Global.dfu.EfuseWriteFrameBuild(strOffset, strData, strlen);
+                byte[] sendByte = Global.dfu.EfuseWriteFrameBuild(strOffset, strData, strlen);
                 if (sendByte == null)
                     return false;
                 else
@@ -3626,8 +3603,7 @@ namespace GUart
                 return false;
             else
             {
-                byte[] sendByte = null;
-                sendByte = Global.dfu.EfuseWriteFrameBuild(strOffset, strData, strlen);
+                byte[] sendByte = Global.dfu.EfuseWriteFrameBuild(strOffset, strData, strlen);
                 retInfo.strErrInfo = "FrameBuild fail ! \r\n";
                 if (sendByte == null)
                     return false;
@@ -3662,8 +3638,7 @@ namespace GUart
                 return false;
             else
             {
-                byte[] sendByte = null;
-                sendByte = Global.dfu.EfuseWriteFrameBuild(offset, arrData, len);
+                byte[] sendByte = Global.dfu.EfuseWriteFrameBuild(offset, arrData, len);
                 retInfo.strErrInfo = "FrameBuild fail ! \r\n";
                 if (sendByte == null)
                     return false;
@@ -3701,8 +3676,7 @@ namespace GUart
                 return false;
             else
             {
-                byte[] sendByte = null;
-                sendByte = Global.dfu.EfuseWriteFrameBuild(offset, arrData, len);
+                byte[] sendByte = Global.dfu.EfuseWriteFrameBuild(offset, arrData, len);
                 if (sendByte == null)
                     return false;
                 else
@@ -4742,8 +4716,7 @@ namespace GUart
                 return false;
             else
             {
-                byte[] sendByte = null;
-                sendByte = Global.dfu.OtpWriteFrameBuild(strAddr, strLen, strData);
+                byte[] sendByte = Global.dfu.OtpWriteFrameBuild(strAddr, strLen, strData);
                 retInfo.strErrInfo = "FrameBuild fail ! \r\n";
                 if (sendByte == null)
                     return false;
@@ -5541,7 +5514,7 @@ namespace GUart
         /// <param name="lastLen"></param>
         public void GetFrameInfo(long totalLen, ref uint frameNum, ref int firstLen, ref int lastLen)
         {
-            int frameLen = 1024;
+            int frameLen = Const.BLE_DFU_FRMLEN;
             if (totalLen % frameLen == 0)
             {
                 frameNum = (uint)(totalLen / frameLen);
