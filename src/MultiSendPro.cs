@@ -69,7 +69,7 @@ namespace GUart
 
     public class MultiSendPro
     {
-        #region MutiThread
+        #region MultiThread
         private CancellationTokenSource tokenSource;
         private CancellationToken token;
         private ManualResetEvent resetEvent;
