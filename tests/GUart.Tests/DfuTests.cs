@@ -287,7 +287,9 @@ namespace GUart.Tests
             Assert.False(dfu.Jump(ref ri, 0x01010000));
             Assert.Equal("No response ! \r\n", ri.strErrInfo);
             Assert.False(dfu.EraseFlash("01000000", Const.FLASH_ERASE_TYPE_IN_PAGE));
-            // A reset that was answered before does not keep a later one from timing out.
+            // A reset that was answered before does not keep a later one from timing out. The
+            // unanswered frames are dropped first, so the answer follows the reset's own frame.
+            peer.DiscardInBuffer();
             Task<bool> reset = Task.Run(() => dfu.ResetDut(Const.DUT_RESET, ref ri));
             TestBoard.PeerRead(9);
             byte[] done = Frame(Const.PLT_RESET_DUT, 0x03);
