@@ -231,7 +231,10 @@ namespace GUart
         private ManualResetEvent resetEventSysCfg;
         private System.Timers.Timer timSysCfg;
         public SerialPort SerialPortMain = new SerialPort();
-        public DfuEventNotifier arrSync = new DfuEventNotifier();
+        /// <summary>
+        /// The last DFU reply frame; each request reads its answer from the payload.
+        /// </summary>
+        public DfuEventNotifier dfuReply = new DfuEventNotifier();
         public UiEventNotifier UiEvent = new UiEventNotifier();
         public uint RegValue = 0;
 
@@ -1155,13 +1158,13 @@ namespace GUart
 
                             }
                             str += "\r\n";
-                            arrSync = new DfuEventNotifier();
-                            arrSync.FrameType = dfuEventNotify.FrameType;
-                            arrSync.FrameLen = dfuEventNotify.FrameLen;
-                            arrSync.CurMsg = str;
-                            arrSync.payloadbuf = new byte[dfuEventNotify.FrameLen];
+                            dfuReply = new DfuEventNotifier();
+                            dfuReply.FrameType = dfuEventNotify.FrameType;
+                            dfuReply.FrameLen = dfuEventNotify.FrameLen;
+                            dfuReply.CurMsg = str;
+                            dfuReply.payloadbuf = new byte[dfuEventNotify.FrameLen];
                             for (int i = 0; i < dfuEventNotify.FrameLen; ++i)
-                                arrSync.payloadbuf[i] = dfuEventNotify.payloadbuf[i];
+                                dfuReply.payloadbuf[i] = dfuEventNotify.payloadbuf[i];
 
                             dfuEventNotify.CurMsg = str;
 
@@ -1252,13 +1255,13 @@ namespace GUart
                             UiEvent.info = str;
                             Global.eventAggregator.Publish(UiEvent);
                             str += "\r\n";
-                            arrSync = new DfuEventNotifier();
-                            arrSync.FrameType = dfuEventNotify.FrameType;
-                            arrSync.FrameLen = dfuEventNotify.FrameLen;
-                            arrSync.CurMsg = str;
-                            arrSync.payloadbuf = new byte[dfuEventNotify.FrameLen];
+                            dfuReply = new DfuEventNotifier();
+                            dfuReply.FrameType = dfuEventNotify.FrameType;
+                            dfuReply.FrameLen = dfuEventNotify.FrameLen;
+                            dfuReply.CurMsg = str;
+                            dfuReply.payloadbuf = new byte[dfuEventNotify.FrameLen];
                             for (int i = 0; i < dfuEventNotify.FrameLen; ++i)
-                                arrSync.payloadbuf[i] = dfuEventNotify.payloadbuf[i];
+                                dfuReply.payloadbuf[i] = dfuEventNotify.payloadbuf[i];
 
                             dfuEventNotify.CurMsg = str;
 
@@ -1699,7 +1702,7 @@ namespace GUart
         /// </summary>
         public bool EnterDfu(bool bReset, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventEnterDfu.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -1774,7 +1777,7 @@ namespace GUart
         /// <returns></returns>
         public bool GetInfo(ref VersionInfo ver_info, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventGetInfo.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -1799,22 +1802,22 @@ namespace GUart
                     }
                     else
                     {
-                        if (arrSync.FrameLen != 17)
+                        if (dfuReply.FrameLen != 17)
                         {
                             retInfo.strErrInfo = "Response data length error ! \r\n";
                             return false;
                         }
                         else
                         {
-                            if (arrSync.payloadbuf[0] == 0x02)
+                            if (dfuReply.payloadbuf[0] == 0x02)
                             {
                                 retInfo.strErrInfo = "Response state error ! \r\n";
                                 return false;
                             }
                             else
                             {
-                                retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
-                                ver_info = new VersionInfo(arrSync.payloadbuf);
+                                retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
+                                ver_info = new VersionInfo(dfuReply.payloadbuf);
                                 retInfo.strErrInfo = ver_info.ToString();
                                 return true;
                             }
@@ -1866,7 +1869,7 @@ namespace GUart
         /// <returns></returns>
         public bool Reset(byte[] arrBootInfo, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventReset.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n" ;
             if (!CheckPortIsOpen())
@@ -1895,7 +1898,7 @@ namespace GUart
                     }
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
                         retInfo.strErrInfo = "Reset succ \r\n";
                         return true;
                     }
@@ -1948,7 +1951,7 @@ namespace GUart
         /// <returns></returns>
         public bool WriteRam(string strAddr, string strData, string strLen, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventWram.Reset();
             retInfo.strErrInfo = "Port is closed !\r\n";
             if (!CheckPortIsOpen())
@@ -1973,7 +1976,7 @@ namespace GUart
                     }
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
                         retInfo.strErrInfo = "WriteRam succ \r\n";
                         return true;
                     }
@@ -1984,7 +1987,7 @@ namespace GUart
         #endregion FrameType=6 写内存
         public bool ProgramRam(byte[] binArray, uint addr, uint offset, int len)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventWram.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -2001,7 +2004,7 @@ namespace GUart
                 }
                 else
                 {
-                    byte ret = arrSync.payloadbuf[0];
+                    byte ret = dfuReply.payloadbuf[0];
                     if (ret == 0x01)
                         return true;
                     else
@@ -2054,7 +2057,7 @@ namespace GUart
         /// <returns></returns>
         public bool ReadRam(string strAddr, string strLen, ref byte[] arrRet)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventRram.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -2073,9 +2076,9 @@ namespace GUart
                         return false;
                     else
                     {
-                        arrRet = new byte[arrSync.payloadbuf.Length - 7];
+                        arrRet = new byte[dfuReply.payloadbuf.Length - 7];
                         for (int i = 0; i < arrRet.Length; i++)
-                            arrRet[i] = arrSync.payloadbuf[7 + i];
+                            arrRet[i] = dfuReply.payloadbuf[7 + i];
                         return true;
                     }
                 }
@@ -2102,7 +2105,7 @@ namespace GUart
         }
         public bool ReadRam(string strAddr, string strLen, ref byte[] arrRet, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventRram.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -2127,8 +2130,8 @@ namespace GUart
                     }
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
-                        retInfo.strErrInfo = ParseRamInfo(arrSync.payloadbuf, ref arrRet);
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
+                        retInfo.strErrInfo = ParseRamInfo(dfuReply.payloadbuf, ref arrRet);
                         return true;
                     }
                 }
@@ -2346,7 +2349,7 @@ namespace GUart
         /// <returns></returns>
         public bool DumpFlashUnit(string strAddr, byte flashType, ref byte[] arrFlashData)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventDflash.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -2369,11 +2372,11 @@ namespace GUart
                     }
                     else
                     {
-                        byte ret = arrSync.payloadbuf[0];
+                        byte ret = dfuReply.payloadbuf[0];
                         if (ret == 0x01)
                         {
                             for (int i = 0; i < arrFlashData.Length; i++)
-                                arrFlashData[i] = arrSync.payloadbuf[7 + i];
+                                arrFlashData[i] = dfuReply.payloadbuf[7 + i];
 
                             return true;
                         }
@@ -2434,7 +2437,7 @@ namespace GUart
         public bool EraseFlash(string strPage, byte eraseType, ref FunRetInfo retInfo)
         {
             resetEventEflash.Reset();
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
                 return false;
@@ -2458,8 +2461,8 @@ namespace GUart
                     }
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
-                        byte ret = arrSync.payloadbuf[0];
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
+                        byte ret = dfuReply.payloadbuf[0];
                         if (ret == 0x01)
                             retInfo.strErrInfo = "EraseFlash succ \r\n";
                         else
@@ -2471,7 +2474,7 @@ namespace GUart
         }
         public bool EraseFlash(string strPage, byte eraseType)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventEflash.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -2531,7 +2534,7 @@ namespace GUart
         /// </summary>
         public bool ProgramStart(byte[] firmware)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPstart.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -2550,7 +2553,7 @@ namespace GUart
                         return false;
                     else
                     {
-                        byte ret = arrSync.payloadbuf[0];
+                        byte ret = dfuReply.payloadbuf[0];
                         if (ret == 0x01)
                             return true;
                         else
@@ -2562,7 +2565,7 @@ namespace GUart
 
         public bool ProgramDataStart(byte[] binArray, bool bExFlash, uint addr)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPstart.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -2578,7 +2581,7 @@ namespace GUart
                     return false;
                 else
                 {
-                    byte ret = arrSync.payloadbuf[0];
+                    byte ret = dfuReply.payloadbuf[0];
                     if (ret == 0x01)
                         return true;
                     else
@@ -2625,7 +2628,7 @@ namespace GUart
 
         public bool ProgramFlash(byte[] binArray, uint loadAddr, uint offset, int len)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPflash.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -2641,7 +2644,7 @@ namespace GUart
                     return false;
                 else
                 {
-                    byte ret = arrSync.payloadbuf[0];
+                    byte ret = dfuReply.payloadbuf[0];
                     if (ret == 0x01)
                         return true;
                     else
@@ -2653,7 +2656,7 @@ namespace GUart
 
         public bool ProgramDataPro(byte[] binArray, uint offset, int len, bool bExFlash, uint flashAddr)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPflash.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -2668,7 +2671,7 @@ namespace GUart
                     return false;
                 else
                 {
-                    byte ret = arrSync.payloadbuf[0];
+                    byte ret = dfuReply.payloadbuf[0];
                     if (ret == 0x01)
                         return true;
                     else
@@ -2715,7 +2718,7 @@ namespace GUart
         }
         public bool ProgramEndPro(byte[] firmWareArr, byte end_para)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPend.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -2731,7 +2734,7 @@ namespace GUart
                     return false;
                 else
                 {
-                    byte ret = arrSync.payloadbuf[0];
+                    byte ret = dfuReply.payloadbuf[0];
                     if (ret == 0x01)
                         return true;
                     else
@@ -2777,7 +2780,7 @@ namespace GUart
 
         public bool UpdateFlash(string strAddr, string strLen, string strData, byte flashType, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventUflash.Reset();
             retInfo.strErrInfo = "Port is closed !\r\n";
             if (!CheckPortIsOpen())
@@ -2802,8 +2805,8 @@ namespace GUart
                     }
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
-                        byte ret = arrSync.payloadbuf[0];
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
+                        byte ret = dfuReply.payloadbuf[0];
                         if (ret == 0x01)
                             retInfo.strErrInfo = "UpdateFlash succ \r\n";
                         else
@@ -2816,7 +2819,7 @@ namespace GUart
         }
         public bool UpdateFlash(string strAddr, string strLen, string strData, byte flashType)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventUflash.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -2917,7 +2920,7 @@ namespace GUart
         /// </summary>
         public bool GetBootInfo(ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventSysCfg.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -2940,15 +2943,15 @@ namespace GUart
                         retInfo.strErrInfo = "No response ! \r\n";
                         return false;
                     }
-                    else if (arrSync.payloadbuf.Length != 48)
+                    else if (dfuReply.payloadbuf.Length != 48)
                     {
                         retInfo.strErrInfo = "Ack error ! \r\n";
                         return false;
                     }
                     else
                     {
-                        BootInfo bootInfo = new BootInfo(arrSync.payloadbuf, 8);
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
+                        BootInfo bootInfo = new BootInfo(dfuReply.payloadbuf, 8);
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
                         retInfo.strErrInfo = bootInfo.ToString();
                         return true;
                     }
@@ -2961,7 +2964,7 @@ namespace GUart
         /// </summary>
         public bool EraseBootInfo(ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventSysCfg.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -2986,8 +2989,8 @@ namespace GUart
                     }
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
-                        if (arrSync.payloadbuf[0] == 0x01)
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
+                        if (dfuReply.payloadbuf[0] == 0x01)
                             retInfo.strErrInfo = "EraseBootInfo succ ! \r\n";
                         else
                             retInfo.strErrInfo = "EraseBootInfo fail ! \r\n";
@@ -2999,7 +3002,7 @@ namespace GUart
 
         private bool GetBootInfo(ref BootInfo bootInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventSysCfg.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -3016,11 +3019,11 @@ namespace GUart
                     resetEventSysCfg.WaitOne();
                     if (!bSysCfg)
                         return false;
-                    else if (arrSync.payloadbuf.Length != 48)
+                    else if (dfuReply.payloadbuf.Length != 48)
                         return false;
                     else
                     {
-                        bootInfo = new BootInfo(arrSync.payloadbuf, 8);
+                        bootInfo = new BootInfo(dfuReply.payloadbuf, 8);
                         return true;
                     }
                 }
@@ -3029,7 +3032,7 @@ namespace GUart
 
         public bool DeleteImageInfo(string strIdx, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventSysCfg.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -3058,7 +3061,7 @@ namespace GUart
                     }
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
                         retInfo.strErrInfo = "DeleteImageInfo succ \r\n";
                         return true;
                     }
@@ -3068,7 +3071,7 @@ namespace GUart
 
         public bool SetSystemConfig(string strAddr, string strData, string strLen, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventSysCfg.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -3093,7 +3096,7 @@ namespace GUart
                     }
                     else
                     {
-                        retInfo.strRet += arrSync.CurMsg;
+                        retInfo.strRet += dfuReply.CurMsg;
                         retInfo.strErrInfo = "SetSystemConfig succ \r\n";
                         return true;
                     }
@@ -3103,7 +3106,7 @@ namespace GUart
 
         public bool SetSystemConfig(string strAddr, string strData, string strLen)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventSysCfg.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -3128,7 +3131,7 @@ namespace GUart
 
         public bool SetSystemConfig(uint Addr, byte[] arrData, uint Len)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventSysCfg.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -3147,7 +3150,7 @@ namespace GUart
                         return false;
                     else
                     {
-                        byte ret = arrSync.payloadbuf[0];
+                        byte ret = dfuReply.payloadbuf[0];
                         if (ret == 0x01)
                             return true;
                         else
@@ -3159,7 +3162,7 @@ namespace GUart
 
         public bool erase_image_info_table()
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventSysCfg.Reset();
             byte[] sendByte = Global.dfu.SysConfigDeleteFrameBuild();
             if (sendByte == null)
@@ -3179,7 +3182,7 @@ namespace GUart
 
         public bool GetSystemConfig(string strAddr, ref SysConfig sysConfig)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventSysCfg.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -3196,11 +3199,11 @@ namespace GUart
                     resetEventSysCfg.WaitOne();
                     if (!bSysCfg)
                         return false;
-                    else if (arrSync.payloadbuf.Length != 408 && arrSync.payloadbuf.Length != 648)
+                    else if (dfuReply.payloadbuf.Length != 408 && dfuReply.payloadbuf.Length != 648)
                         return false;
                     else
                     {
-                        sysConfig = new SysConfig(arrSync.payloadbuf, 8, Global.usersets.dfucfg.ChipType);
+                        sysConfig = new SysConfig(dfuReply.payloadbuf, 8, Global.usersets.dfucfg.ChipType);
                         sysConfig.addr = Convert.ToInt32(strAddr, 16);
                         Global.dfu.sysConfig = sysConfig;
                         return true;
@@ -3215,7 +3218,7 @@ namespace GUart
         /// <returns></returns>
         public bool GetSystemConfig(ref SysConfig sysConfig, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventSysCfg.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -3240,17 +3243,17 @@ namespace GUart
                     }
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
                         retInfo.strErrInfo = "Res error ! \r\n";
-                        if (arrSync.payloadbuf.Length != 408 && arrSync.payloadbuf.Length != 648 )
+                        if (dfuReply.payloadbuf.Length != 408 && dfuReply.payloadbuf.Length != 648 )
                             return false;
                         else
                         {
                             retInfo.strErrInfo = "GetSystemConfig succ \r\n";
-                            if (arrSync.payloadbuf.Length == 408)
-                                sysConfig = new SysConfig(arrSync.payloadbuf, 8, Global.dfu.chipInfo.chipType);
-                            else if(arrSync.payloadbuf.Length == 648)
-                                sysConfig = new SysConfig(arrSync.payloadbuf, 8, 2);
+                            if (dfuReply.payloadbuf.Length == 408)
+                                sysConfig = new SysConfig(dfuReply.payloadbuf, 8, Global.dfu.chipInfo.chipType);
+                            else if(dfuReply.payloadbuf.Length == 648)
+                                sysConfig = new SysConfig(dfuReply.payloadbuf, 8, 2);
                             else
                                 return false;
                             Global.dfu.sysConfig = sysConfig;
@@ -3302,7 +3305,7 @@ namespace GUart
         }
         public bool NvdsSet(string strAddr, string strSize)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPnvds.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -3326,7 +3329,7 @@ namespace GUart
         }
         public bool NvdsSet(string strAddr, string strSize, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPnvds.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -3349,7 +3352,7 @@ namespace GUart
                         return false;
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
                         retInfo.strErrInfo = "NvdsSet succ \r\n";
                         return true;
                     }
@@ -3361,7 +3364,7 @@ namespace GUart
         }
         public bool NvdsWrite(string strTagID, string strLen, string strData)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPnvds.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -3387,7 +3390,7 @@ namespace GUart
         }
         public bool NvdsWrite(string strTagID, string strLen, string strData, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPnvds.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -3413,7 +3416,7 @@ namespace GUart
 
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
                         retInfo.strErrInfo = "NvdsWrite succ \r\n";
                         return true;
                     }
@@ -3422,7 +3425,7 @@ namespace GUart
         }
         public bool NvdsDelete(string strTagID, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPnvds.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -3448,7 +3451,7 @@ namespace GUart
 
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
                         retInfo.strErrInfo = "NvdsDelete succ \r\n";
                         return true;
                     }
@@ -3457,7 +3460,7 @@ namespace GUart
         }
         public bool NvdsDelete(string strTagID)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPnvds.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -3483,7 +3486,7 @@ namespace GUart
 
         public bool NvdsRead(string strID, ref byte[] arrData, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPnvds.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -3509,8 +3512,8 @@ namespace GUart
 
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
-                        NvdsRes nvdsRes = new NvdsRes(arrSync.payloadbuf);
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
+                        NvdsRes nvdsRes = new NvdsRes(dfuReply.payloadbuf);
                         if (nvdsRes.pro == 1 && nvdsRes.ack == 1)
                         {
                             int len = arrData.Length <= nvdsRes.arrData.Length ? arrData.Length : nvdsRes.arrData.Length;
@@ -3572,7 +3575,7 @@ namespace GUart
 
         public bool WriteEfuse(string strOffset, string strData, string strlen)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPefuse.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -3596,7 +3599,7 @@ namespace GUart
         }
         public bool WriteEfuse(string strOffset, string strData, string strlen, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPefuse.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -3622,7 +3625,7 @@ namespace GUart
                     else
                     {
                         retInfo.strErrInfo = "\r\n";
-                        retInfo.strRet = "Rev  :  " + arrSync.CurMsg;
+                        retInfo.strRet = "Rev  :  " + dfuReply.CurMsg;
                         return true;
                     }
                 }
@@ -3631,7 +3634,7 @@ namespace GUart
 
         public bool WriteEfuse(int offset, byte[] arrData, int len, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPefuse.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -3657,8 +3660,8 @@ namespace GUart
 
                     else
                     {
-                        retInfo.strRet = "Rev  :  " + arrSync.CurMsg;
-                        byte ret = arrSync.payloadbuf[0];
+                        retInfo.strRet = "Rev  :  " + dfuReply.CurMsg;
+                        byte ret = dfuReply.payloadbuf[0];
                         if (ret == 0x01)
                             retInfo.strErrInfo = "WriteEfuse succ ! \r\n" ;
                         else
@@ -3670,7 +3673,7 @@ namespace GUart
         }
         public bool WriteEfuse(int offset, byte[] arrData, int len)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPefuse.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -3701,7 +3704,7 @@ namespace GUart
         /// <returns></returns>
         public bool read_all_efuse(ref byte[] arr_efuse, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPefuse.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -3728,13 +3731,13 @@ namespace GUart
                     }
                     else
                     {
-                        retInfo.strRet = "Rev  :  " + arrSync.CurMsg;
+                        retInfo.strRet = "Rev  :  " + dfuReply.CurMsg;
                         if (arr_efuse.Length != 512)
                         {
                             retInfo.strErrInfo = "Ack error! \r\n";
                             return false;
                         }
-                        else if (arrSync.payloadbuf.Length != 518)
+                        else if (dfuReply.payloadbuf.Length != 518)
                         {
                             retInfo.strErrInfo = "Ack error! \r\n";
                             return false;
@@ -3743,7 +3746,7 @@ namespace GUart
                         {
                             Thread.Sleep(5);
                             for (int i = 0; i < arr_efuse.Length; i++)
-                                arr_efuse[i] = arrSync.payloadbuf[i + 6];
+                                arr_efuse[i] = dfuReply.payloadbuf[i + 6];
                             return true;
                         }
                     }
@@ -3759,7 +3762,7 @@ namespace GUart
         /// <returns></returns>
         public bool read_efuse(string strOffset, string strlen, ref byte[] arr_efuse, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPefuse.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -3809,9 +3812,9 @@ namespace GUart
                                 else
                                 {
                                     for (int i = 0; i < arr_efuse.Length; i++)
-                                        arr_efuse[i] = arrSync.payloadbuf[i + 6];
+                                        arr_efuse[i] = dfuReply.payloadbuf[i + 6];
                                     retInfo.strErrInfo = "Read_efuse succ ! \r\n";
-                                    retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
+                                    retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
                                     return true;
                                 }
                             }
@@ -3831,7 +3834,7 @@ namespace GUart
         /// <returns></returns>
         public bool read_efuse(string strOffset, string strlen, ref byte[] arr_efuse)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPefuse.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -3851,7 +3854,7 @@ namespace GUart
                     else
                     {
                         for (int i = 0; i < arr_efuse.Length; i++)
-                            arr_efuse[i] = arrSync.payloadbuf[i + 6];
+                            arr_efuse[i] = dfuReply.payloadbuf[i + 6];
                         return true;
                     }
                 }
@@ -3864,7 +3867,7 @@ namespace GUart
         /// <returns></returns>
         public bool read_all_efuse(ref byte[] arr_efuse)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPefuse.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -3887,13 +3890,13 @@ namespace GUart
                     {
                         if (arr_efuse.Length != 512)
                             return false;
-                        else if (arrSync.payloadbuf.Length != 518)
+                        else if (dfuReply.payloadbuf.Length != 518)
                             return false;
                         else
                         {
                             Thread.Sleep(5);
                             for (int i = 0; i < arr_efuse.Length; i++)
-                                arr_efuse[i] = arrSync.payloadbuf[i + 6];
+                                arr_efuse[i] = dfuReply.payloadbuf[i + 6];
                             return true;
                         }
                     }
@@ -3907,7 +3910,7 @@ namespace GUart
 
         public bool read_efuse_test(ref byte[] arr_efuse)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPefuse.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -3928,13 +3931,13 @@ namespace GUart
                         return false;
                     else
                     {
-                        if (arrSync.payloadbuf.Length != 10)
+                        if (dfuReply.payloadbuf.Length != 10)
                             return false;
                         else
                         {
                             Thread.Sleep(5);
                             for (int i = 0; i < arr_efuse.Length; i++)
-                                arr_efuse[i] = arrSync.payloadbuf[i + 6];
+                                arr_efuse[i] = dfuReply.payloadbuf[i + 6];
                             return true;
                         }
                     }
@@ -3984,7 +3987,7 @@ namespace GUart
         /// <returns></returns>
         public bool ExFlashConfig(UserSetDfu dfucfg)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventCflash.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -4003,7 +4006,7 @@ namespace GUart
                         return false;
                     else
                     {
-                        byte ret = arrSync.payloadbuf[0];
+                        byte ret = dfuReply.payloadbuf[0];
                         if (ret == 0x01)
                             return true;
                         else
@@ -4014,7 +4017,7 @@ namespace GUart
         }
         public bool ExFlashConfig(ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventCflash.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -4040,8 +4043,8 @@ namespace GUart
 
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
-                        byte ret = arrSync.payloadbuf[0];
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
+                        byte ret = dfuReply.payloadbuf[0];
                         if (ret == 0x01)
                         {
                             retInfo.strErrInfo = "ExFlashConfig succ \r\n";
@@ -4059,7 +4062,7 @@ namespace GUart
 
         public bool ExFlashConfig()
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventCflash.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -4078,7 +4081,7 @@ namespace GUart
                         return false;
                     else
                     {
-                        byte ret = arrSync.payloadbuf[0];
+                        byte ret = dfuReply.payloadbuf[0];
                         if (ret == 0x01)
                             return true;
                         else
@@ -4127,7 +4130,7 @@ namespace GUart
         }
         public bool GetFlashID(byte flash_type, ref byte[] arrData)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventFlashId.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -4146,11 +4149,11 @@ namespace GUart
                         return false;
                     else
                     {
-                        byte ret = arrSync.payloadbuf[0];
+                        byte ret = dfuReply.payloadbuf[0];
                         if (ret == 0x01)
                         {
                             for (int i = 0; i < 8; i++)
-                                arrData[i] = arrSync.payloadbuf[1 + i];
+                                arrData[i] = dfuReply.payloadbuf[1 + i];
                             return true;
                         }
                         else
@@ -4161,7 +4164,7 @@ namespace GUart
         }
         public bool GetFlashID(byte flash_type, ref uint id, ref uint len, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventFlashId.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -4187,13 +4190,13 @@ namespace GUart
 
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
                         retInfo.strErrInfo = "GetFlashInfo succ \r\n";
-                        byte ret = arrSync.payloadbuf[0];
+                        byte ret = dfuReply.payloadbuf[0];
                         if (ret == 0x01)
                         {
-                            id = (uint)(arrSync.payloadbuf[1] | (arrSync.payloadbuf[2] << 8) | (arrSync.payloadbuf[3] << 16) | (arrSync.payloadbuf[4] << 24));
-                            len = (uint)(arrSync.payloadbuf[5] | (arrSync.payloadbuf[6] << 8) | (arrSync.payloadbuf[7] << 16) | (arrSync.payloadbuf[8] << 24));
+                            id = (uint)(dfuReply.payloadbuf[1] | (dfuReply.payloadbuf[2] << 8) | (dfuReply.payloadbuf[3] << 16) | (dfuReply.payloadbuf[4] << 24));
+                            len = (uint)(dfuReply.payloadbuf[5] | (dfuReply.payloadbuf[6] << 8) | (dfuReply.payloadbuf[7] << 16) | (dfuReply.payloadbuf[8] << 24));
                             return true;
                         }
                         else
@@ -4245,7 +4248,7 @@ namespace GUart
 
         public bool ReadReg(uint addr, ref uint reg_val)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventRwReg.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -4266,10 +4269,10 @@ namespace GUart
                     else
                     {
                         uint tmpval = 0;
-                        tmpval +=  arrSync.payloadbuf[1];
-                        tmpval += (uint)arrSync.payloadbuf[2] << 8;
-                        tmpval += (uint)arrSync.payloadbuf[3] << 16;
-                        tmpval += (uint)arrSync.payloadbuf[4] << 24;
+                        tmpval +=  dfuReply.payloadbuf[1];
+                        tmpval += (uint)dfuReply.payloadbuf[2] << 8;
+                        tmpval += (uint)dfuReply.payloadbuf[3] << 16;
+                        tmpval += (uint)dfuReply.payloadbuf[4] << 24;
 
                         reg_val = tmpval;
                         return true;
@@ -4280,7 +4283,7 @@ namespace GUart
 
         public bool ReadReg(uint addr, ref uint reg_val, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventRwReg.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -4305,13 +4308,13 @@ namespace GUart
                         return false;
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
                         retInfo.strErrInfo = "ReadReg succ \r\n";
                         uint tmpval = 0;
-                        tmpval +=  arrSync.payloadbuf[1];
-                        tmpval += (uint)arrSync.payloadbuf[2] << 8;
-                        tmpval += (uint)arrSync.payloadbuf[3] << 16;
-                        tmpval +=  ((uint)arrSync.payloadbuf[4] << 24);
+                        tmpval +=  dfuReply.payloadbuf[1];
+                        tmpval += (uint)dfuReply.payloadbuf[2] << 8;
+                        tmpval += (uint)dfuReply.payloadbuf[3] << 16;
+                        tmpval +=  ((uint)dfuReply.payloadbuf[4] << 24);
 
 
                         reg_val = tmpval;
@@ -4323,7 +4326,7 @@ namespace GUart
 
         public bool WriteReg(uint addr, uint reg_val, bool bNeedAck, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventRwReg.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -4357,7 +4360,7 @@ namespace GUart
                     }
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
                         retInfo.strErrInfo = "WriteReg succ \r\n";
                         return true;
                     }
@@ -4367,7 +4370,7 @@ namespace GUart
 
         public bool WriteReg(uint addr, uint reg_val, bool bNeedAck)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventRwReg.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -4433,7 +4436,7 @@ namespace GUart
 
         public bool FlashCopy(string strDest, string strSrc, string strLen, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventCopyFlash.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -4458,8 +4461,8 @@ namespace GUart
                     }
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
-                        byte ret = arrSync.payloadbuf[0];
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
+                        byte ret = dfuReply.payloadbuf[0];
                         if (ret == 0x01)
                         {
                             retInfo.strErrInfo = "FlashCopy succ \r\n";
@@ -4511,7 +4514,7 @@ namespace GUart
         ///续命
         public bool DevRecovery()
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventResume.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -4538,7 +4541,7 @@ namespace GUart
         }
         public bool DevRecovery(ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventResume.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -4561,7 +4564,7 @@ namespace GUart
                         return false;
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
                         retInfo.strErrInfo = "DevRecovery succ \r\n";
                         return true;
                     }
@@ -4630,7 +4633,7 @@ namespace GUart
                         return false;
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
                         retInfo.strErrInfo = "Jump succ \r\n";
                         return true;
                     }
@@ -4709,7 +4712,7 @@ namespace GUart
         /// <returns></returns>
         public bool OtpWrite(string strAddr, string strLen, string strData, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPotp.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n" ;
             if (!CheckPortIsOpen())
@@ -4735,7 +4738,7 @@ namespace GUart
 
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
                         retInfo.strErrInfo = "OtpWrite succ \r\n";
                         return true;
                     }
@@ -4745,7 +4748,7 @@ namespace GUart
 
         public bool OtpRead(string Addr, ref byte[] arrData, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPotp.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -4771,9 +4774,9 @@ namespace GUart
 
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
                         retInfo.strErrInfo = "OtpRead succ \r\n";
-                        OtpRes otpRes = new OtpRes(arrSync.payloadbuf);
+                        OtpRes otpRes = new OtpRes(dfuReply.payloadbuf);
                         if (otpRes.ack == 1)
                         {
                             int len = otpRes.arrData.Length;
@@ -4793,7 +4796,7 @@ namespace GUart
 
         public bool OtpDel(string strAddr, string strLen, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventPotp.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -4819,9 +4822,9 @@ namespace GUart
 
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
                         retInfo.strErrInfo = "OtpDel succ \r\n";
-                        if (arrSync.payloadbuf[0] == 1)
+                        if (dfuReply.payloadbuf[0] == 1)
                             return true;
                         else
                             return false;
@@ -4867,7 +4870,7 @@ namespace GUart
         }
         public bool RssiTest()
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventRssi.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -4892,7 +4895,7 @@ namespace GUart
         }
         public bool RssiTest(ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventRssi.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -4915,8 +4918,8 @@ namespace GUart
                         return false;
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
-                        byte ret = arrSync.payloadbuf[0];
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
+                        byte ret = dfuReply.payloadbuf[0];
                         if (ret == 0x03)
                         {
                             retInfo.strErrInfo = "RssiTest succ \r\n";
@@ -4935,7 +4938,7 @@ namespace GUart
 
         public bool RssiTest(RssiInfo info, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventRssi.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -4958,8 +4961,8 @@ namespace GUart
                         return false;
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
-                        byte ret = arrSync.payloadbuf[0];
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
+                        byte ret = dfuReply.payloadbuf[0];
                         if (ret == 0x03)
                         {
                             retInfo.strErrInfo = "RssiTest succ \r\n";
@@ -5019,7 +5022,7 @@ namespace GUart
         /// <returns></returns>
         public bool XoTest(bool bSampleAll, bool bSample10Hz, byte io_type, byte io_pin, ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventXo.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -5042,8 +5045,8 @@ namespace GUart
                         return false;
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
-                        byte ret = arrSync.payloadbuf[1];
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
+                        byte ret = dfuReply.payloadbuf[1];
                         if (ret == 0x01)
                         {
                             retInfo.strErrInfo = "XoTest succ \r\n";
@@ -5124,7 +5127,7 @@ namespace GUart
         {
             // A fresh event, timer and AckCnt of 0, as the other overload, so the timeout can fire.
             ResetDutInit();
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventGuResetDut.Reset();
             if (!CheckPortIsOpen())
                 return false;
@@ -5153,7 +5156,7 @@ namespace GUart
             try
             {
                 ResetDutInit();
-                arrSync = new DfuEventNotifier();
+                dfuReply = new DfuEventNotifier();
 
                 retInfo.strErrInfo = "Port is closed ! \r\n";
                 if (!CheckPortIsOpen())
@@ -5171,8 +5174,8 @@ namespace GUart
                 if (!bGuResetDut)
                     return false;
 
-                retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
-                byte ret = arrSync.payloadbuf[0];
+                retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
+                byte ret = dfuReply.payloadbuf[0];
                 if (ret == 0x03)
                 {
                     retInfo.strErrInfo = "ResetDut succ \r\n";
@@ -5228,7 +5231,7 @@ namespace GUart
         }
         public bool SramTest(ref FunRetInfo retInfo)
         {
-            arrSync = new DfuEventNotifier();
+            dfuReply = new DfuEventNotifier();
             resetEventSram.Reset();
             retInfo.strErrInfo = "Port is closed ! \r\n";
             if (!CheckPortIsOpen())
@@ -5251,8 +5254,8 @@ namespace GUart
                         return false;
                     else
                     {
-                        retInfo.strRet += "Rev  :  " + arrSync.CurMsg;
-                        byte ret = arrSync.payloadbuf[0];
+                        retInfo.strRet += "Rev  :  " + dfuReply.CurMsg;
+                        byte ret = dfuReply.payloadbuf[0];
                         if (ret == 0x01 || ret == 0x02)
                         {
                             retInfo.strErrInfo = "SramTest succ \r\n";
@@ -5367,7 +5370,7 @@ namespace GUart
                                                 return false;
                                             else
                                             {
-                                                arrSync = new DfuEventNotifier();
+                                                dfuReply = new DfuEventNotifier();
                                                 resetEventDutStart.Reset();
                                                 bDutStart = true;
                                                 timDutStart.Start();
